@@ -1,0 +1,53 @@
+using UnityEngine;
+
+/// <summary>
+/// Bullet fired by armored enemies; only objects tagged "Unit" are hit, anything else is passed
+/// through until the lifetime runs out.
+/// </summary>
+public class EnemyArmoredBullet : MonoBehaviour
+{
+    private int speed;
+    private float damage;
+    public float force;
+
+    public GameObject destroyEffect;
+    public GameObject bloodImpact;
+
+    Transform soldierTag;
+    float TimeToLive = 5f;
+
+    void Start()
+    {
+        // Speed must be set through SetSpeed before Start runs, otherwise the bullet has zero
+        // velocity.
+        GetComponent<Rigidbody>().velocity = transform.forward * speed;
+        Destroy(this.gameObject, TimeToLive); // destroy object after time
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        // For the case to trigger Collition with units
+
+        if (other.tag == "Unit")
+        {   
+
+            // Integer Random.Range excludes the upper bound, so each axis is offset by -5 to 4.
+            Vector3 hitPos = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
+            hitPos = new Vector3(hitPos.x, hitPos.y, hitPos.z);
+
+            other.GetComponent<Unit>().TakeDamage(damage, force, hitPos);
+
+            GameObject blood = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);
+            blood.transform.LookAt(transform);
+            Destroy(blood, 1.5f);
+            Destroy(this.gameObject);
+        }
+        
+    }
+
+    /// <summary>
+    /// Called right after Instantiate, before Start reads it.
+    /// </summary>
+    public void SetSpeed(int value) { speed = value; }
+    public void SetDamage(float value) { damage = value; }
+}

@@ -1,0 +1,68 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MoneySystem : MonoBehaviour
+{
+
+    public int money;
+    public Text moneyText;
+
+    private MouseController mouseController;
+    /// <summary>
+    /// The value currently shown, which climbs by one per frame toward money to animate gains.
+    /// </summary>
+    private int moneydif;
+
+
+
+
+    private void Start()
+    {
+        moneyText.text = money.ToString();
+        mouseController = GameObject.FindGameObjectWithTag("MouseController").GetComponent<MouseController>();
+    }
+
+    private void Update()
+    {
+
+        if (moneydif < money)
+        {
+            moneydif += 1;
+            moneyText.text = moneydif.ToString();
+
+        }
+        
+    }
+
+    public bool Check(int moneyValue)
+    {
+        if (money >= moneyValue)
+        {
+            return true;
+        }
+        else
+        {
+            return false;
+        }
+
+    }
+
+    public void Sub(int v)
+    {
+        Debug.Log("MONEY SUB: "+v);
+        // Shows the new amount at once, with no counting animation.
+        money -= v;
+        moneyText.text = money.ToString();
+    }
+
+    public void Add(int v)
+    {
+        money += v;
+
+        // The display restarts at the old balance and counts up. For example, 100 + 30 shows 100
+        // to 130 over 30 frames.
+        moneydif = money - v;
+        mouseController.CheckUnitMoney();
+        mouseController.CheckUpgradeMoney();
+    }
+}
