@@ -32,15 +32,15 @@ public class Mine : MonoBehaviour
                         // full, under 4.5 half, under 9 a third.
                         if (distance < radious / 3)
                         {
-                            col.GetComponent<EnemyUnit>().TakeDamage(damage, force, transform.position);
+                            col.GetComponent<EnemyUnit>().TakeDamage(damage, force, transform.position, null);
                         }
                         else if (distance < radious / 2)
                         {
-                            col.GetComponent<EnemyUnit>().TakeDamage(damage / 2, force, transform.position);
+                            col.GetComponent<EnemyUnit>().TakeDamage(damage / 2, force, transform.position, null);
                         }
                         else if (distance < radious)
                         {
-                            col.GetComponent<EnemyUnit>().TakeDamage(damage / 3, force, transform.position);
+                            col.GetComponent<EnemyUnit>().TakeDamage(damage / 3, force, transform.position, null);
                         }
                     }
                 }

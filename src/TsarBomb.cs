@@ -31,17 +31,17 @@ public class TsarBomb : MonoBehaviour
                     if (dist1 < (radious / 3))
                     {
                         Debug.Log("Distance between " + col.name + " and mine is: " + dist1 + " do damage: " + damage);
-                        col.GetComponent<EnemyUnit>().TakeDamage(damage, force, transform.position);
+                        col.GetComponent<EnemyUnit>().TakeDamage(damage, force, transform.position, null);
                     }
                     else if (dist1 < (radious / 2))
                     {
                         Debug.Log("Distance between " + col.name + " and mine is: " + dist1 + " do damage: " + damage/2);
-                        col.GetComponent<EnemyUnit>().TakeDamage(damage/2, force, transform.position);
+                        col.GetComponent<EnemyUnit>().TakeDamage(damage/2, force, transform.position, null);
                     }
                     else if (dist1 < radious)
                     {
                         Debug.Log("Distance between " + col.name + " and mine is: " + dist1 + " do damage: " + damage/3);
-                        col.GetComponent<EnemyUnit>().TakeDamage(damage/3, force, transform.position);
+                        col.GetComponent<EnemyUnit>().TakeDamage(damage/3, force, transform.position, null);
                     }
                 }
             }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ShellTesting : MonoBehaviour, IPooledObject
+public class Shell : MonoBehaviour, IPooledObject
 {
     public float upForce = 1f;
     public float sideFroce = .1f;

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class PoolTests
+{
+    // J13: pools built at start, spawned in turn, each resetting itself; unknown tag warns and gives null.
+    [Fact]
+    public void SpawningTestCyclesThePoolAndShellsResetThemselves()
+    {
+        Host.Reset();
+        var warnings = new List<string>();
+        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
+        Application.logMessageReceived += log;
+
+        var shellPrefab = Host.Prefab("Shell");
+        shellPrefab.AddComponent<Rigidbody>().useGravity = false;
+        shellPrefab.AddComponent<Shell>();
+        ObjectPooler pooler = null;
+        GameObject spawner = null;
+        Host.Load(() =>
+        {
+            pooler = new GameObject("ObjectPooler").AddComponent<ObjectPooler>();
+            pooler.pools.Add(new ObjectPooler.Pool { tag = "Shells", prefab = shellPrefab, size = 3 });
+            spawner = new GameObject("SpawningTest");
+            spawner.transform.position = new Vector3(4, 1, 2);
+            spawner.AddComponent<SpawningTest>();
+        });
+
+        var seen = new List<GameObject>();
+        for (int i = 0; i < 6; i++)
+        {
+            Host.Frame(0.02f);
+            seen.Add(pooler.SpawnFromPool("Shells", spawner.transform.position, Quaternion.identity));
+        }
+
+        var shells = Object.FindObjectsOfType<Shell>();
+        Assert.Equal(3, shells.Length);
+        Assert.Equal(seen[0], seen[3]);
+        Assert.NotEqual(seen[0], seen[1]);
+        var body = seen[5].GetComponent<Rigidbody>();
+        Assert.Equal(new Vector3(4, 1, 2), seen[5].transform.position);
+        Assert.InRange(body.velocity.y, 0.5f, 1f);
+        Assert.InRange(body.velocity.x, -0.1f, 0.1f);
+
+        Assert.Null(pooler.SpawnFromPool("Nothing", Vector3.zero, Quaternion.identity));
+        Application.logMessageReceived -= log;
+        Assert.Contains("Pool with tag Nothing doesn't exist", warnings);
+    }
+}
