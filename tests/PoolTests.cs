@@ -10,10 +10,7 @@ public class PoolTests
     [Fact]
     public void SpawningTestCyclesThePoolAndShellsResetThemselves()
     {
-        Host.Reset();
-        var warnings = new List<string>();
-        Application.LogCallback log = (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
-        Application.logMessageReceived += log;
+        Play.Reset();
 
         var shellPrefab = Host.Prefab("Shell");
         shellPrefab.AddComponent<Rigidbody>().useGravity = false;
@@ -32,7 +29,7 @@ public class PoolTests
         var seen = new List<GameObject>();
         for (int i = 0; i < 6; i++)
         {
-            Host.Frame(0.02f);
+            Play.Frames(1);
             seen.Add(pooler.SpawnFromPool("Shells", spawner.transform.position, Quaternion.identity));
         }
 
@@ -46,7 +43,6 @@ public class PoolTests
         Assert.InRange(body.velocity.x, -0.1f, 0.1f);
 
         Assert.Null(pooler.SpawnFromPool("Nothing", Vector3.zero, Quaternion.identity));
-        Application.logMessageReceived -= log;
-        Assert.Contains("Pool with tag Nothing doesn't exist", warnings);
+        Assert.Contains("Warning: Pool with tag Nothing doesn't exist", Play.Logs);
     }
 }
