@@ -40,6 +40,7 @@ namespace UnityEngine
         /// <summary>Clears every object, coroutine, input and the time; PlayerPrefs stay.</summary>
         public static void Reset()
         {
+            foreach (var go in SceneObjects()) if (go._transform.parent == null) DestroyNow(go);
             objects.Clear(); timedDestroys.Clear(); pendingDestroys.Clear(); coroutines.Clear();
             fixedAccumulator = 0; loadingDepth = 0; inFrame = false;
             Time.Reset(); Input.Reset(); Physics.Reset(); SceneManagement.SceneManager.Reset();
