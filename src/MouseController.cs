@@ -229,12 +229,19 @@ public class MouseController : MonoBehaviour
 
     private void DetectObject()
     {
-
+        RaycastHit hit;
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit) && hit.transform.GetComponent<Unit>() != null && hit.transform.GetComponent<Unit>().IsPlaced())
+        {
+            selectedUnit = hit.transform.gameObject;
+            hit.transform.GetComponent<Unit>().EnableRangeImg(true);
+        }
     }
 
     private void DeSelectUnit()
     {
-
+        if (selectedUnit != null)
+            selectedUnit.GetComponent<Unit>().EnableRangeImg(false);
+        selectedUnit = null;
     }
 
     /// <summary>
