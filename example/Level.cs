@@ -595,7 +595,7 @@ public static class Level
                                 "Good luck." },
         };
 
-        // The upgrade manager: every key the units read, plus a last entry that its loops leave out.
+        // The upgrade manager: every key the units read.
         var um = Go("UpgradesManager", null, Vector3.zero, "UpgradesManager");
         Upgrades = um.AddComponent<UpgradesManager>();
         var names = new System.Collections.Generic.List<UpgradesManager.UpgradeDetails>();
@@ -605,7 +605,6 @@ public static class Level
                 var parts = u.gameObject.name.Split('_');
                 names.Add(new UpgradesManager.UpgradeDetails { name = parts[1] + parts[2] });
             }
-        names.Add(new UpgradesManager.UpgradeDetails { name = "End" });
         Upgrades.upgrades = names.ToArray();
         Upgrades.activeUpgrade = ActiveUpgradePrefab;
         Upgrades.layerMaskGorund = (1 << GroundLayer) | (1 << UnitLayer);

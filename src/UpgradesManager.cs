@@ -82,9 +82,7 @@ public class UpgradesManager : MonoBehaviour
             // joined to form the key, e.g. "x_T2_I0" gives "T2I0".
             string UpName = names[1] + names[2];
 
-            // The Length - 1 bound leaves the last entry of upgrades out of both this loop and the
-            // dictionary.
-            for (int i = 0; i < upgrades.Length - 1; i++)
+            for (int i = 0; i < upgrades.Length; i++)
             {
                 if (upgrades[i].name == UpName)
                 {
@@ -128,7 +126,7 @@ public class UpgradesManager : MonoBehaviour
     {
         upgradesDic.Clear();
         // The dictionary is rebuilt from scratch, since Add would fail on a name already present.
-        for (int i = 0; i < upgrades.Length - 1; i++)
+        for (int i = 0; i < upgrades.Length; i++)
         {
             upgradesDic.Add(upgrades[i].name, upgrades[i].status);
         }
@@ -179,7 +177,6 @@ public class UpgradesManager : MonoBehaviour
                             Uu.canSlow = true;
                             DestoryActiveUpgrade();
                         }
-                        moneySystem.Sub(currentActivePrice);
                     }
                 }
                 else // change the collor of the unit back to normal
@@ -218,10 +215,12 @@ public class UpgradesManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts the cooldown for the slot being used and clears its cyan selection colour.
+    /// Takes the upgrade's price, restarts the cooldown for the slot being used and clears its cyan
+    /// selection colour.
     /// </summary>
     void CutMoneyResetCoolDown()
     {
+        moneySystem.Sub(currentActivePrice);
         // Reset cool down
         cooldownTimes[currentIndex] = cooldownTimesStatic[currentIndex];
         currentImage.color = Color.white;
