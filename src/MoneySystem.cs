@@ -19,6 +19,7 @@ public class MoneySystem : MonoBehaviour
     private void Start()
     {
         moneyText.text = money.ToString();
+        moneydif = money;
         mouseController = GameObject.FindGameObjectWithTag("MouseController").GetComponent<MouseController>();
     }
 
