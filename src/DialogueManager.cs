@@ -56,6 +56,7 @@ public class DialogueManager : MonoBehaviour
 
         string sentence = sentences.Dequeue();
 
+        StopAllCoroutines();
         StartCoroutine(TypeSentence(sentence));
     }
 

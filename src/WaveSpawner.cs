@@ -205,7 +205,7 @@ public class WaveSpawner : MonoBehaviour
         
 
         //Check if the level is complite
-        if(nextWave + 1 > waves.Length - 1 && !EnemyIsAlive()) {
+        if(nextWave + 1 > waves.Length - 1) {
             Debug.Log("NextWave: " + nextWave + ", Waves Lenght: "  + waves.Length);
             state = SpawnState.FINISH;
             // A large timeout, so FINISH waits for the real absence of enemies instead of the
@@ -220,12 +220,12 @@ public class WaveSpawner : MonoBehaviour
 
     /// <summary>
     /// Each call also uses up searchCountDown. When it runs out, this reports no enemies even if
-    /// some remain, and resets the timer to the waveTime field.
+    /// some remain, and resets the timer to the current wave's waveTime.
     /// </summary>
     bool EnemyIsAlive() {
         searchCountDown -= Time.deltaTime;
         if (searchCountDown <= 0f) {
-            searchCountDown = waveTime;
+            searchCountDown = waves[nextWave].waveTime;
             return false;
         }
         if (GameObject.FindGameObjectsWithTag("EnemyUnit").Length == 0) {
