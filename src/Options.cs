@@ -272,15 +272,13 @@ public class Options : MonoBehaviour
 
         if (PlayerPrefs.GetFloat("music") >= 0.001f)
         {
-            // At start MusicVol is set on masterMixer, but SetMusicVolume writes to musicMixer.
-            // Both mixers must expose a parameter with this name.
-            masterMixer.SetFloat("MusicVol", Mathf.Log10((PlayerPrefs.GetFloat("music"))) * 20);
+            musicMixer.SetFloat("MusicVol", Mathf.Log10((PlayerPrefs.GetFloat("music"))) * 20);
             musicSlider.value = PlayerPrefs.GetFloat("music");
         }
         else
         {
             // Default music level 0.15 is about -16.5 dB.
-            masterMixer.SetFloat("MusicVol", Mathf.Log10(0.15f) * 20);
+            musicMixer.SetFloat("MusicVol", Mathf.Log10(0.15f) * 20);
             musicSlider.value = 0.15f;
         }
     }

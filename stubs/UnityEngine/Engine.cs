@@ -207,7 +207,11 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
 
-    public class Sprite : Object { }
+    public class Sprite : Object
+    {
+        /// <summary>Set by the host: the sprite's rectangle in pixels, as its asset holds it.</summary>
+        public Rect rect;
+    }
     public class AudioClip : Object { }
 
     public class Animator : Behaviour

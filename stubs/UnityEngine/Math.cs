@@ -262,6 +262,12 @@ namespace UnityEngine
         [Obsolete] public static int RandomRange(int min, int max) => Range(min, max);
     }
 
+    public struct Rect
+    {
+        public float x, y, width, height;
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+    }
+
     public struct Ray
     {
         public Vector3 origin, direction;

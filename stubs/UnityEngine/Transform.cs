@@ -41,11 +41,13 @@ namespace UnityEngine
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            var pos = position; var rot = rotation;
+            var pos = position; var rot = rotation; var scale = lossyScale;
             _parent?.children.Remove(this);
             _parent = p;
             p?.children.Add(this);
             if (worldPositionStays) { position = pos; rotation = rot; }
+            // As in Unity, the world scale stays too.
+            if (worldPositionStays) { var s = p?.lossyScale ?? Vector3.one; localScale = new Vector3(s.x == 0 ? 0 : scale.x / s.x, s.y == 0 ? 0 : scale.y / s.y, s.z == 0 ? 0 : scale.z / s.z); }
         }
 
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }

@@ -64,8 +64,7 @@ namespace UnityEngine.UI
         public Sprite sprite;
         public float fillAmount = 1f;
         public Type type;
-        /// <summary>Stand-in: sprites have no pixels, so the native size is the one kept.</summary>
-        public void SetNativeSize() { }
+        public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
     }
 
     public class Text : Graphic
