@@ -45,9 +45,10 @@ namespace UnityEngine
             _parent?.children.Remove(this);
             _parent = p;
             p?.children.Add(this);
-            if (worldPositionStays) { position = pos; rotation = rot; }
-            // As in Unity, the world scale stays too.
-            if (worldPositionStays) { var s = p?.lossyScale ?? Vector3.one; localScale = new Vector3(s.x == 0 ? 0 : scale.x / s.x, s.y == 0 ? 0 : scale.y / s.y, s.z == 0 ? 0 : scale.z / s.z); }
+            if (!worldPositionStays) return;
+            position = pos; rotation = rot;
+            var s = p?.lossyScale ?? Vector3.one;
+            localScale = new Vector3(s.x == 0 ? 0 : scale.x / s.x, s.y == 0 ? 0 : scale.y / s.y, s.z == 0 ? 0 : scale.z / s.z);
         }
 
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
