@@ -88,6 +88,9 @@ public class ArmoredController : MonoBehaviour
                     anim.SetBool("Firing", false);
                     enemyUnit.GotoPointInPath();
                     dust.SetActive(true);
+                    if(enemyUnit.Magazine() <= 0) {
+                        Reloading();
+                    }
 
                 } else {
                     // Range adjustments to enemies in path are handled in enemyUnit

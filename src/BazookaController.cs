@@ -86,6 +86,8 @@ public class BazookaController : MonoBehaviour
                     anim.SetBool("Firing", false);
                     enemyUnit.GotoPointInPath();
                     dust.SetActive(true);
+                    if (enemyUnit.Magazine() <= 0) //No ammo left from the last target
+                        Reloading();
                 }
                 else //Last point in path
                 {

@@ -120,6 +120,8 @@ public class EnemyM1Controller : MonoBehaviour
                     anim.SetBool("Firing", false);
                     enemyUnit.GotoPointInPath();
                     dust.SetActive(true);
+                    if (enemyUnit.Magazine() <= 0)
+                        Reloading();
                 }
                 else
                 {
