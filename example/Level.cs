@@ -386,8 +386,8 @@ public static class Level
     {
         var root = Host.Prefab(name);
         root.tag = "EnemyUnit";
-        // Below 2 high: the lane-change ray starts 2 above the feet and must not start inside it.
-        Box(root, new Vector3(0, 0.975f, 0), new Vector3(1.2f, 1.95f, 1.2f), true).enabled = !para;
+        // Taller than 2, as the defenders: the lane-change ray, 2 above the feet, meets an enemy ahead.
+        Box(root, new Vector3(0, 1.1f, 0), new Vector3(1.2f, 2.2f, 1.2f), true).enabled = !para;
         Body(root, true, true);
         root.AddComponent<Animator>();
         root.AddComponent<AudioSource>();
