@@ -224,7 +224,6 @@ public static class Level
 
         MGPrefab = Defender("Machine gunner", "MG", 300, 150, 18, out b, out s, gun: true);
         MGPrefab.damage = 6; MGPrefab.bulletSpeed = 40; MGPrefab.fireRate = 0.5f;
-        MGPrefab.magazine = 30; // loaded in the prefab: MGController.Start does not fill it
         var mg = MGPrefab.gameObject.AddComponent<MGController>();
         mg.bullet = MGBulletPrefab; mg.shell = ShellPrefab; mg.muzzleFlash = MuzzleFlash; mg.bulletProjector = b; mg.shellProjector = s;
         mg.magazineCapacity = 30; mg.relaodingDelay = 4; mg.waitAnimationToShoot = 0.1f; mg.slowingPercentage = 0.2f;

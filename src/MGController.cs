@@ -53,6 +53,7 @@ public class MGController : MonoBehaviour
             rangeRadious = 60f;
         }
 
+        unit.FillMag(magazineCapacity);
         // Starting 0.2 seconds short of the fire rate delays the first shot by 0.2 seconds after a
         // target appears.
         fireElapsedTime = unit.FireRate() - 0.2f;
@@ -124,7 +125,7 @@ public class MGController : MonoBehaviour
             // when there is one.
             if (Physics.Raycast(bulletProjector.transform.position, bulletProjector.transform.forward, out hit, Mathf.Infinity, blockLayerMask))
             {
-                if (unit.GetEnemy(1) != null)
+                if (unit.EnemiesCount() > 1 && unit.GetEnemy(1) != null)
                 {
                     myTarget = unit.GetEnemy(1).transform;
                 }
