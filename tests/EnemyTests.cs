@@ -53,7 +53,7 @@ public class EnemyTests
         Step(2);
     }
 
-    // Soldier slots of the default loadout: 0 rifleman, 4 medic tent (a defender that does not shoot).
+    // Soldier slots of the default loadout: 0 rifleman, 4 medic tent.
     static Unit Carry(int slot, Vector3 at)
     {
         Level.Mouse.soldiersButtons[slot].onClick.Invoke();
@@ -65,6 +65,8 @@ public class EnemyTests
     static Unit Place(int slot, Vector3 at)
     {
         var u = Carry(slot, at);
+        // A tent without its medic: a defender that neither shoots nor heals, so hits stay counted.
+        if (slot == 4) u.GetComponent<MedicTentController>().enabled = false;
         Input.PressMouseButton(0); Step(); Input.SetMouseButton(0, false);
         Assert.True(u.IsPlaced());
         return u;

@@ -18,6 +18,8 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
+        static int lastId;
+        readonly int id = ++lastId;
         string _name;
         public virtual string name { get => _name; set => _name = value; }
 
@@ -35,7 +37,7 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object o) => o is Object other ? this == other : (o == null && destroyed);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public int GetInstanceID() => GetHashCode();
+        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
