@@ -18,29 +18,25 @@ namespace UnityEngine
     /// <summary>Answers what the host set for the frame; down flags clear after each frame.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; private set; }
 
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
-        public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
         public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
 
         // Host side.
-        public static void SetKey(KeyCode k, bool isHeld) { if (isHeld) held.Add(k); else if (held.Remove(k)) up.Add(k); }
+        public static void SetKey(KeyCode k, bool isHeld) { if (isHeld) held.Add(k); else held.Remove(k); }
         public static void PressKey(KeyCode k) { held.Add(k); down.Add(k); }
         public static void SetMouseButton(int b, bool isHeld) => SetKey(KeyCode.Mouse0 + b, isHeld);
         public static void PressMouseButton(int b) => PressKey(KeyCode.Mouse0 + b);
         public static void SetMousePosition(Vector3 p) => mousePosition = p;
         public static void SetAxis(string name, float v) => axes[name] = v;
-        internal static void EndFrame() { down.Clear(); up.Clear(); }
-        internal static void Reset() { held.Clear(); down.Clear(); up.Clear(); axes.Clear(); mousePosition = Vector3.zero; }
+        internal static void EndFrame() => down.Clear();
+        internal static void Reset() { held.Clear(); down.Clear(); axes.Clear(); mousePosition = Vector3.zero; }
     }
 
     public class Camera : Behaviour
@@ -48,7 +44,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         const float sensorHeight = 24f;
         // The lens that gives the vertical field of view on a 24 mm high sensor.
         public float focalLength
@@ -132,9 +127,7 @@ namespace UnityEngine
         public static float GetFloat(string k, float d = 0f) => store.TryGetValue(k, out var v) && v is float f ? f : d;
         public static string GetString(string k, string d = "") => store.TryGetValue(k, out var v) && v is string s ? s : d;
         public static bool HasKey(string k) => store.ContainsKey(k);
-        public static void DeleteKey(string k) => store.Remove(k);
         public static void DeleteAll() => store.Clear();
-        public static void Save() { }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -162,15 +155,12 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color color) { }
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
     }
 
     public static class Application
@@ -219,9 +209,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public void SetBool(string n, bool v) => parameters[n] = v;
         public bool GetBool(string n) => parameters.TryGetValue(n, out var v) && v is bool b && b;
-        public void SetTrigger(string n) => parameters[n] = true;
-        public void SetFloat(string n, float v) => parameters[n] = v;
-        public void SetInteger(string n, int v) => parameters[n] = v;
     }
 
     public class AudioSource : Behaviour
@@ -229,13 +216,9 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public float maxDistance = 500f;
-        public bool playOnAwake = true;
         /// <summary>Stand-in: how many times Play or PlayOneShot was called.</summary>
         public int playCount;
-        public bool isPlaying => playCount > 0;
         public void Play() => playCount++;
-        public void PlayOneShot(AudioClip c) => playCount++;
-        public void Stop() { }
     }
 
     public static class AudioListener

@@ -230,8 +230,6 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public Stack<IEnumerator> stack = new Stack<IEnumerator>();
-            public IEnumerator root;
-            public string method;
             public object wait;
             public float until;
             public Coroutine handle;
@@ -239,7 +237,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var st = new CoroutineState { owner = owner, root = routine, method = MethodName(routine) };
+            var st = new CoroutineState { owner = owner };
             st.stack.Push(routine);
             st.handle = new Coroutine();
             coroutines.Add(st);
@@ -247,18 +245,9 @@ namespace UnityEngine
             return st.handle;
         }
 
-        static string MethodName(IEnumerator e)
+        internal static void StopAllCoroutines(MonoBehaviour owner)
         {
-            var n = e.GetType().Name; // <Name>d__7
-            int a = n.IndexOf('<'), b = n.IndexOf('>');
-            return a >= 0 && b > a ? n.Substring(a + 1, b - a - 1) : n;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine c, IEnumerator e, string method)
-        {
-            foreach (var st in coroutines.Where(s => s.owner == owner && (c == null || s.handle == c) && (e == null || s.root == e)
-                                                       && (method == null || s.method == method)).ToArray())
-                Finish(st);
+            foreach (var st in coroutines.Where(s => s.owner == owner).ToArray()) Finish(st);
         }
 
         static void Finish(CoroutineState st) { coroutines.Remove(st); st.handle.done = true; }
@@ -351,11 +340,9 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => inFixed ? fixedDeltaTime : _deltaTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float fixedTime => time;
         public static float timeScale { get => _timeScale; set => _timeScale = Mathf.Max(0, value); }
 
         internal static void Advance(float dt)
@@ -364,9 +351,8 @@ namespace UnityEngine
             _deltaTime = dt * _timeScale;
             time += _deltaTime;
             unscaledTime += dt;
-            frameCount++;
         }
 
-        internal static void Reset() { _timeScale = 1; _deltaTime = 0; _unscaledDeltaTime = 0; time = 0; unscaledTime = 0; frameCount = 0; }
+        internal static void Reset() { _timeScale = 1; _deltaTime = 0; _unscaledDeltaTime = 0; time = 0; unscaledTime = 0; }
     }
 }

@@ -46,7 +46,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             Host.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Host.DestroyNow(obj); }
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -72,7 +71,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-        public static void DontDestroyOnLoad(Object target) { }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -179,7 +177,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => Host.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         public static GameObject Find(string name) => Host.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -220,7 +217,6 @@ namespace UnityEngine
                 }
             }
         }
-        public bool isActiveAndEnabled => _enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -230,13 +226,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName)
             => StartCoroutine((IEnumerator)Host.FindMethod(GetType(), methodName).Invoke(this, null));
-        public void StopCoroutine(Coroutine routine) => Host.StopCoroutine(this, routine, null, null);
-        public void StopCoroutine(IEnumerator routine) => Host.StopCoroutine(this, null, routine, null);
-        public void StopCoroutine(string methodName) => Host.StopCoroutine(this, null, null, methodName);
-        public void StopAllCoroutines() => Host.StopCoroutine(this, null, null, null);
+        public void StopAllCoroutines() => Host.StopAllCoroutines(this);
         public void Invoke(string methodName, float time)
             => StartCoroutine(Host.Delayed(time, () => Host.FindMethod(GetType(), methodName).Invoke(this, null)));
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>Copies objects as Instantiate does, and fills null collections as the serializer does.</summary>

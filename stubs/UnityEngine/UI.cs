@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
         public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
     }
@@ -32,12 +31,7 @@ namespace UnityEngine.Events
 namespace UnityEngine
 {
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode;
-    }
+    public class Canvas : Behaviour { }
 }
 
 namespace UnityEngine.UI
@@ -71,7 +65,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public FontStyle fontStyle;
-        public int fontSize = 14;
     }
 
     public class Selectable : Behaviour
@@ -95,7 +88,6 @@ namespace UnityEngine.UI
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         float _value;
         public float minValue, maxValue = 1f;
-        public bool wholeNumbers;
         public SliderEvent onValueChanged = new SliderEvent();
         public float value
         {
@@ -143,11 +135,6 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-        public InputButton button;
-        public int clickCount;
-        public GameObject pointerEnter;
-        public Vector2 position;
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 
