@@ -125,7 +125,7 @@ public class MGController : MonoBehaviour
             // when there is one.
             if (Physics.Raycast(bulletProjector.transform.position, bulletProjector.transform.forward, out hit, Mathf.Infinity, blockLayerMask))
             {
-                if (unit.EnemiesCount() > 1 && unit.GetEnemy(1) != null)
+                if (unit.GetEnemy(1) != null)
                 {
                     myTarget = unit.GetEnemy(1).transform;
                 }

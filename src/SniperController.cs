@@ -135,7 +135,7 @@ public class SniperController : MonoBehaviour
             RaycastHit hit;
             // If the aim line hits something on blockLayerMask and a second enemy exists, the
             // target switches to that enemy.
-            if (Physics.Raycast(bulletProjector.transform.position, bulletProjector.transform.forward, out hit, Mathf.Infinity, blockLayerMask) && unit.EnemiesCount() > 1 && unit.GetEnemy(1))
+            if (Physics.Raycast(bulletProjector.transform.position, bulletProjector.transform.forward, out hit, Mathf.Infinity, blockLayerMask) && unit.GetEnemy(1))
             {
                 myTarget = unit.GetEnemy(1).transform;
             }

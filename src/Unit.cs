@@ -224,7 +224,7 @@ public class Unit : MonoBehaviour {
         return enemies.Count;
     }
     public GameObject GetEnemy(int value){
-        return enemies[value];
+        return value < enemies.Count ? enemies[value] : null;
     }
 
     public void TakeDamage(float value, float bulletForce, Vector3 bulletPos){
