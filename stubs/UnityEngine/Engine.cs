@@ -42,7 +42,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public bool orthographic;
         public float orthographicSize = 5f;
         const float sensorHeight = 24f;
         // The lens that gives the vertical field of view on a 24 mm high sensor.
@@ -60,8 +59,6 @@ namespace UnityEngine
         {
             float nx = 2f * p.x / Screen.width - 1f, ny = 2f * p.y / Screen.height - 1f;
             var q = transform.rotation;
-            if (orthographic)
-                return new Ray(transform.position + q * new Vector3(nx * orthographicSize * Aspect, ny * orthographicSize, 0), q * Vector3.forward);
             float t = MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
             return new Ray(transform.position, q * new Vector3(nx * t * Aspect, ny * t, 1));
         }
@@ -70,8 +67,7 @@ namespace UnityEngine
         {
             var l = Quaternion.Inverse(transform.rotation) * (w - transform.position);
             float t = MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
-            float nx = orthographic ? l.x / (orthographicSize * Aspect) : l.x / (l.z * t * Aspect);
-            float ny = orthographic ? l.y / orthographicSize : l.y / (l.z * t);
+            float nx = l.x / (l.z * t * Aspect), ny = l.y / (l.z * t);
             return new Vector3((nx + 1) / 2 * Screen.width, (ny + 1) / 2 * Screen.height, l.z);
         }
     }

@@ -260,7 +260,6 @@ namespace UnityEngine
                 case WaitForSecondsRealtime _: return Time.realtimeSinceStartup < st.until;
                 case Coroutine c: return !c.done;
                 case AsyncOperation op: return !op.isDone;
-                case CustomYieldInstruction y: return y.keepWaiting;
                 default: return false;
             }
         }
@@ -298,12 +297,6 @@ namespace UnityEngine
                 return;
             }
         }
-
-        internal static IEnumerator Delayed(float t, Action a)
-        {
-            yield return new WaitForSeconds(t);
-            a();
-        }
     }
 
     public class YieldInstruction { }
@@ -317,14 +310,6 @@ namespace UnityEngine
     {
         internal float seconds;
         public WaitForSecondsRealtime(float time) { seconds = time; }
-    }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
     }
     public class AsyncOperation : YieldInstruction
     {

@@ -224,11 +224,7 @@ namespace UnityEngine
         internal bool awoken, started, onEnabled;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName)
-            => StartCoroutine((IEnumerator)Host.FindMethod(GetType(), methodName).Invoke(this, null));
         public void StopAllCoroutines() => Host.StopAllCoroutines(this);
-        public void Invoke(string methodName, float time)
-            => StartCoroutine(Host.Delayed(time, () => Host.FindMethod(GetType(), methodName).Invoke(this, null)));
     }
 
     /// <summary>Copies objects as Instantiate does, and fills null collections as the serializer does.</summary>
