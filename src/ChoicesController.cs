@@ -154,7 +154,8 @@ public class ChoicesController : MonoBehaviour
 
                 if (currentChoicesHover != null)
                 {
-                    if (currentChoicesHover.transform.childCount > 0)
+                    if (currentChoicesHover.transform.childCount > 0
+                        && currentChoicesHover.transform.GetChild(0).GetComponent<Button>() == null)
                     {
                         currentChoicesHover.transform.GetChild(0).GetComponent<Image>().color = Color.white;
                     }

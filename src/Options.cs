@@ -104,10 +104,10 @@ public class Options : MonoBehaviour
             }
             else
             {
-                // int.Parse throws on a stored value that is not a whole number. This branch only
-                // updates the dropdown and does not apply masterTextureLimit.
+                // int.Parse throws on a stored value that is not a whole number.
                 TextureDropdown.value = int.Parse(PlayerPrefs.GetString("texture"));
                 TextureDropdown.RefreshShownValue();
+                ChangeTexture(TextureDropdown.value);
             }
 
             if (PlayerPrefs.GetString("pp") == "")
@@ -145,7 +145,7 @@ public class Options : MonoBehaviour
             {
                 antiAliasingDropdown.value = 0;
                 antiAliasingDropdown.RefreshShownValue();
-                PlayerPrefs.SetString("antiAlaising", "0");
+                ChangeAntiAliasing(0);
             }
             else if (PlayerPrefs.GetString("antiAlaising") == "1")
             {
@@ -200,6 +200,7 @@ public class Options : MonoBehaviour
             {
                 TextureDropdown.value = int.Parse(PlayerPrefs.GetString("texture"));
                 TextureDropdown.RefreshShownValue();
+                ChangeTexture(TextureDropdown.value);
             }
 
             if (PlayerPrefs.GetString("pp") == "")
@@ -233,7 +234,7 @@ public class Options : MonoBehaviour
             {
                 antiAliasingDropdown.value = 0;
                 antiAliasingDropdown.RefreshShownValue();
-                PlayerPrefs.SetString("antiAlaising", "0");
+                ChangeAntiAliasing(0);
             }
             else if (PlayerPrefs.GetString("antiAlaising") == "1")
             {
