@@ -1,6 +1,8 @@
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -12,7 +14,8 @@ using UnityEngine.UI;
 ///
 /// Build loads the scene "Battle" (build index 1, after "MainMenu"), which clears the scene first;
 /// loading it again (Core.ReloadLevel) builds it again. The static fields below point to the objects
-/// of the last build.
+/// of the last build. Register registers both scenes; each is built when it loads (Menu.Build starts
+/// at the menu).
 ///
 /// Layout: the road runs along z from the enemies' side (z -90) to the base (Core at z 50); its 32
 /// lanes Path1..Path32 lie 0.5 apart across it (x -7.75 .. 7.75). Lanes 29-32 run on the bicycle
@@ -40,6 +43,8 @@ public static class Level
     public static Button[] AbilityButtons, BarbwireSlots, TabButtons;
     public static Transform Canvas, CanvasWorld, CameraRig;
     public static Camera Camera;
+    public static Options Options;
+    public static Canvas OptionsCanvas;
     public static GameObject Ground, Road, BicycleRoad, Win, PauseMenu, RestartButton, HoverUI;
     public static Transform[] Paths;
 
@@ -72,6 +77,8 @@ public static class Level
     public static Upgrade ActiveUpgradePrefab;
     public static GameObject MuzzleFlash, Blood, Explosion, HealEffect, UpgradeEffect, AwardText, WaveUI;
     public static AudioSource AudioPrefab;
+    /// <summary>The audio mixers: assets that both scenes' scripts share.</summary>
+    public static readonly AudioMixer MasterMixer = new AudioMixer(), MusicMixer = new AudioMixer();
 
     /// <summary>The loadout Build saves when none is saved: rifleman, machine gunner, sniper,
     /// bazooka, medic tent; grenade, double magazine, wide blast, rapid fire, war bonds.</summary>
@@ -81,10 +88,18 @@ public static class Level
     {
         if (!PlayerPrefs.HasKey("SelectedUnits")) PlayerPrefs.SetString("SelectedUnits", DefaultUnits);
         if (!PlayerPrefs.HasKey("SelectedUpgrades")) PlayerPrefs.SetString("SelectedUpgrades", DefaultUpgrades);
+        Register();
+        SceneManager.LoadScene(SceneName);
+    }
+
+    /// <summary>Registers the scenes by build index, each built through sceneLoaded when it loads.</summary>
+    public static void Register()
+    {
         SceneManager.sceneLoaded -= OnSceneLoaded;
         SceneManager.sceneLoaded += OnSceneLoaded;
-        SceneManager.SetBuildScenes("MainMenu", SceneName);
-        SceneManager.LoadScene(SceneName);
+        SceneManager.sceneLoaded -= Menu.OnSceneLoaded;
+        SceneManager.sceneLoaded += Menu.OnSceneLoaded;
+        SceneManager.SetBuildScenes(Menu.SceneName, SceneName);
     }
 
     static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -110,6 +125,8 @@ public static class Level
         CameraRig.gameObject.AddComponent<CameraManager>();
         var cam = Go("Main Camera", CameraRig, new Vector3(0, 60, -40), "MainCamera");
         Camera = cam.AddComponent<Camera>();
+        cam.AddComponent<PostProcessLayer>();
+        cam.AddComponent<StressReceiver>();
         Camera.fieldOfView = 60;
         cam.transform.LookAt(new Vector3(0, 0, 10));
 
@@ -509,6 +526,7 @@ public static class Level
         PauseMenu = Go("PauseMenu", Canvas);                                            // 12
         Btn(PauseMenu.transform, "Resume", () => Core.ResumeGame());
         Btn(PauseMenu.transform, "Restart", () => Core.ReloadLevel());
+        Btn(PauseMenu.transform, "Options", () => CanvasManager.OpenCanvas(OptionsCanvas));
         Btn(PauseMenu.transform, "Exit", () => Core.ExitApplication());
         PauseMenu.SetActive(false);
 
@@ -644,6 +662,11 @@ public static class Level
             Wave("Armour", 1.2f, 2, 25, 250, (EnemyM1Prefab, 10), (EnemyBazookaPrefab, 3), (EnemyArmoredPrefab, 2)),
             Wave("Assault", 1.5f, 3, 30, 300, (EnemyM1Prefab, 16), (EnemyBicyclePrefab, 3), (EnemyBazookaPrefab, 4), (EnemyArmoredPrefab, 3)),
         };
+
+        // The options screen that the pause menu opens, a canvas of its own. It lies after the Core,
+        // whose Update reads Escape while the screen is still open and leaves it to Options to close.
+        Options = OptionsScreen(CameraRig.GetComponent<CameraManager>(), Camera, out OptionsCanvas);
+        Btn(OptionsCanvas.transform, "Back", () => CanvasManager.CloseCanvas());
     }
 
     static void BuildManagers()
@@ -679,9 +702,50 @@ public static class Level
         return w;
     }
 
+    /// <summary>The options screen both scenes hold: its canvas, hidden until opened, with the dropdowns
+    /// and sliders that call Options as the scenes wire them, on the mixers and the camera.</summary>
+    internal static Options OptionsScreen(CameraManager rig, Camera cam, out Canvas canvas)
+    {
+        var root = Go("OptionsCanvas");
+        canvas = root.AddComponent<Canvas>();
+        canvas.enabled = false;
+        root.AddComponent<CanvasScaler>();
+        var o = Go("Options").AddComponent<Options>();
+        Dropdown Drop(string name, UnityAction<int> set, int count)
+        {
+            var d = Go<Dropdown>(name, root.transform);
+            for (int i = 0; i < count; i++) d.options.Add(new Dropdown.OptionData(name + " " + i));
+            d.onValueChanged.AddListener(set);
+            return d;
+        }
+        Slider Slide(string name, float min, float max, float value, UnityAction<float> set)
+        {
+            var sl = Go<Slider>(name, root.transform);
+            sl.minValue = min; sl.maxValue = max; sl.value = value;
+            sl.onValueChanged.AddListener(set);
+            return sl;
+        }
+        o.resolutionDropdwon = Drop("Resolution", o.SetResolution, 0);
+        o.TextureDropdown = Drop("Texture", o.ChangeTexture, 4);
+        o.ppDropdown = Drop("PostProcessing", o.ChangePP, 2);
+        o.cameraShakeDropdown = Drop("Clouds", o.ChangeClouds, 2);
+        o.shadowsDropdown = Drop("Shadows", o.ChangeShadows, 2);
+        o.antiAliasingDropdown = Drop("AntiAliasing", o.ChangeAntiAliasing, 4);
+        o.audioSlider = Slide("Volume", 0.0001f, 1, 0.8f, o.SetVolume);
+        o.musicSlider = Slide("Music", 0.0001f, 1, 0.15f, o.SetMusicVolume);
+        Slide("CameraSpeed", 0.5f, 2, 1, o.SetCameraSpeed);
+        Slide("CameraFOV", 0, 1, 0.5f, o.SetCameraFOV);
+        o.cameraSpeedText = Go<Text>("CameraSpeedText", root.transform);
+        o.cameraFocalLengthext = Go<Text>("CameraFOVText", root.transform);
+        o.masterMixer = MasterMixer; o.musicMixer = MusicMixer;
+        o.cloudsProjector = cam.GetComponent<StressReceiver>(); o.postProccessing = cam.GetComponent<PostProcessLayer>();
+        o.cameraManager = rig;
+        return o;
+    }
+
     // ---------------------------------------------------------------- helpers
 
-    static GameObject Go(string name, Transform parent = null, Vector3 position = default, string tag = null, int layer = 0)
+    internal static GameObject Go(string name, Transform parent = null, Vector3 position = default, string tag = null, int layer = 0)
     {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
@@ -691,10 +755,10 @@ public static class Level
         return go;
     }
 
-    static T Go<T>(string name, Transform parent, Vector3 position = default) where T : Component
+    internal static T Go<T>(string name, Transform parent, Vector3 position = default) where T : Component
         => Go(name, parent, position).AddComponent<T>();
 
-    static Button Btn(Transform parent, string name, UnityAction onClick)
+    internal static Button Btn(Transform parent, string name, UnityAction onClick)
     {
         var go = Go(name, parent);
         go.AddComponent<Image>();
@@ -739,7 +803,7 @@ public static class Level
         return rb;
     }
 
-    static Sprite[] Sprites(int n)
+    internal static Sprite[] Sprites(int n)
     {
         var s = new Sprite[n];
         for (int i = 0; i < n; i++) s[i] = new Sprite();

@@ -1,20 +1,58 @@
-// Plays the host for the battle level: builds it, sets the input of each frame, runs the player loop
-// and sends the weapon clips' animation events. Prints the state once per game second, then whether
-// the level was won or lost. `dotnet run -- --log` also shows the game's Debug.Log output.
+// Plays the host as a player plays the game: starts at the main menu, changes an option, picks the
+// loadout on the select screen, starts the battle through the loading screen, then plays the battle
+// level. Sets the input of each frame, runs the player loop and sends the weapon clips' animation
+// events. Prints each menu step, then the state once per game second, then whether the level was won
+// or lost. `dotnet run -- --log` also shows the game's Debug.Log output.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-
-Debug.unityLogger.logEnabled = Array.IndexOf(args, "--log") >= 0;
-PlayerPrefs.DeleteAll();
-// As ChoicesController.SetSelectedPref saves them: indices into allUnits (Level.Units), and upgrades
-// as a tier digit and an index digit, each entry followed by a comma.
-PlayerPrefs.SetString("SelectedUnits", "0,3,2,1,5,");        // rifleman, machine gunner, sniper, bazooka, medic tent
-PlayerPrefs.SetString("SelectedUpgrades", "10,20,21,32,34,"); // grenade, double magazine, wide blast, rapid fire, war bonds
-PlayerPrefs.SetString("Tutorial", "false");
-Level.Build();
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 const float FrameTime = 0.02f, GameTimeLimit = 900f;
+Debug.unityLogger.logEnabled = Array.IndexOf(args, "--log") >= 0;
+PlayerPrefs.DeleteAll();
+Menu.Build();
+Host.Frame(FrameTime);
+Console.WriteLine("Scene " + SceneManager.GetActiveScene().name);
+
+// Options: the master volume slider to half, saved and applied; Escape closes the screen.
+Menu.OptionsButton.onClick.Invoke();
+Menu.Options.audioSlider.value = 0.5f;
+Key(KeyCode.Escape);
+Level.MasterMixer.GetFloat("AudioVol", out float volume);
+Console.WriteLine($"Options: volume 0.5 saved as {PlayerPrefs.GetFloat("Audio")}, mixer at {volume:0.0} dB, screen closed: {!Menu.OptionsCanvas.enabled}");
+
+// The select screen: rifleman, machine gunner and sniper by double clicks, the bicycle bomber taken
+// back out with its red remove button, the bazooka by the equip button, the medic tent by a double
+// click; then the upgrades tab: grenade, double magazine, wide blast, rapid fire, war bonds.
+Menu.PlayButton.onClick.Invoke();
+foreach (var i in new[] { 0, 3, 2, 4 }) DoubleClick(Menu.Soldiers[i]);
+Menu.Soldiers[4].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+Console.WriteLine($"Select: {Menu.Soldiers[4].name} removed, start button interactable: {Menu.StartButton.interactable}");
+ClickThenEquip(Menu.Soldiers[1]);
+DoubleClick(Menu.Soldiers[5]);
+Menu.TabButtons[1].onClick.Invoke();
+foreach (var code in new[] { 10, 20, 21, 32, 34 }) DoubleClick(Array.Find(Menu.Upgrades, u => u.index == code));
+Console.WriteLine($"Select: ten slots full, start button interactable: {Menu.StartButton.interactable}");
+
+// Start: the loadout is saved and the battle loads behind the loading screen until a key is pressed.
+Menu.StartButton.onClick.Invoke();
+Console.WriteLine($"Start: SelectedUnits \"{PlayerPrefs.GetString("SelectedUnits")}\", SelectedUpgrades \"{PlayerPrefs.GetString("SelectedUpgrades")}\", Tutorial {PlayerPrefs.GetString("Tutorial")}");
+Level.MasterMixer.GetFloat("AudioVol", out volume);
+Console.WriteLine($"Loading: mixer muted at {volume} dB");
+var manager = Menu.Manager;
+for (int i = 0; i < 10 && manager.loadingImage.sprite != manager.anyKeySprite; i++)
+{
+    Host.Frame(FrameTime);
+    Console.WriteLine("Loading: " + manager.progressText.text);
+}
+Console.WriteLine(manager.loadingImage.sprite == manager.anyKeySprite ? "Loading: the any-key image shows; a key is pressed" : "Loading: stuck");
+Key(KeyCode.Space);
+Host.Frame(FrameTime);
+Level.MasterMixer.GetFloat("AudioVol", out volume);
+Console.WriteLine($"Scene {SceneManager.GetActiveScene().name} active; volume back at {volume:0.0} dB");
+
 // Every weapon clip lasts ClipLength and raises InstantiadBullet at ClipEvent; it starts when the
 // animator's shooting bool is on and loops while it stays on.
 const float ClipLength = 0.3f, ClipEvent = 0.2f;
@@ -119,4 +157,33 @@ void Animate<T>(string shootingBool) where T : MonoBehaviour
         }
         next[weapon] = now;
     }
+}
+
+void Key(KeyCode key)
+{
+    Input.PressKey(key);
+    Host.Frame(FrameTime);
+    Input.SetKey(key, false);
+}
+
+// The pointer over a choice (the EventSystem's enter and exit), and left clicks on it.
+void Clicks(ChoicesHover choice, int clicks)
+{
+    choice.OnPointerEnter(new PointerEventData(EventSystem.current));
+    for (int i = 0; i < clicks; i++)
+    {
+        Input.PressMouseButton(0);
+        Host.Frame(FrameTime);
+        Input.SetMouseButton(0, false);
+    }
+    choice.OnPointerExit(new PointerEventData(EventSystem.current));
+    for (int i = 0; i < 15; i++) Host.Frame(FrameTime);
+}
+
+void DoubleClick(ChoicesHover choice) => Clicks(choice, 2);
+
+void ClickThenEquip(ChoicesHover choice)
+{
+    Clicks(choice, 1);
+    Menu.EquipButton.onClick.Invoke();
 }

@@ -1,9 +1,6 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
@@ -11,51 +8,21 @@ using UnityEngine.UI;
 using Xunit;
 using static UnityEngine.QualitySettings;
 
-// J1 main menu, J2 loadout selection, J3 options, each screen laid out as its scene holds it.
-public class MenuTests : IDisposable
+// J1 main menu, J2 loadout selection, J3 options, on the scenes as the example builds them.
+public class MenuTests
 {
-    // The host registers the scenes and builds each one when it loads.
-    Action<int> buildScene;
-    public MenuTests() { SceneManager.SetBuildScenes("MainMenu", "Level"); SceneManager.sceneLoaded += Loaded; }
-    void Loaded(Scene s, LoadSceneMode m) => buildScene?.Invoke(s.buildIndex);
-    public void Dispose() => SceneManager.sceneLoaded -= Loaded;
-
-    static T UI<T>(Transform parent = null, string tag = "Untagged") where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform)) { tag = tag };
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-    static CanvasManager NewCanvasManager() => new GameObject("CanvasManager") { tag = "CanvasManager" }.AddComponent<CanvasManager>();
     static float Get(AudioMixer m, string n) { m.GetFloat(n, out var v); return v; }
     static float Db(float v) => Mathf.Log10(v) * 20;
     static string Pref(string key) => PlayerPrefs.GetString(key);
     static string Active => SceneManager.GetActiveScene().name;
 
-    // J1: the main menu
-
-    MainMenuManager mm;
-    Canvas select, options;
-    Sprite[] images = Enumerable.Range(0, 6).Select(i => new Sprite()).ToArray();
-
-    void BuildMenu(bool tutorial) => Host.Load(() =>
+    static void BuildMenu(bool start = true)
     {
-        mm = new GameObject("MainMenuManager").AddComponent<MainMenuManager>();
-        mm.MainMenu = UI<Canvas>();
-        mm.SelectMenu = select = UI<Canvas>();
-        mm.optionsMenu = options = UI<Canvas>();
-        select.enabled = options.enabled = false;
-        var loading = mm.loadingScreen = UI<Image>().gameObject;
-        loading.SetActive(false);
-        mm.loadingImages = images;
-        mm.loadingImage = UI<Image>(loading.transform);
-        mm.anyKeySprite = new Sprite { rect = new Rect(0, 0, 300, 40) };
-        mm.slider = UI<Slider>(loading.transform);
-        mm.progressText = UI<Text>(loading.transform);
-        mm.tutorialToggle = UI<Toggle>(select.transform);
-        mm.tutorialToggle.isOn = tutorial;
-        mm.mixer = new AudioMixer();
-    });
+        Menu.Build();
+        if (start) Play.Frames(1);
+    }
+
+    // J1: the main menu
 
     [Fact]
     public void J1_LoadLevelShowsProgressAndWaitsForAKey()
@@ -63,14 +30,14 @@ public class MenuTests : IDisposable
         foreach (var tutorial in new[] { true, false })
         {
             Play.Reset();
-            buildScene = i => { if (i == 0) BuildMenu(tutorial); else new GameObject("Battlefield"); };
-            SceneManager.LoadScene(0);
-            Play.Frames(1);
-            mm.ChangeMenuCanvas();  // the play button opens the select screen
+            BuildMenu();
+            var mm = Menu.Manager;
+            Menu.PlayButton.onClick.Invoke();  // the select screen
+            mm.tutorialToggle.isOn = tutorial;
             mm.LoadLevel(1);  // its start button
             Assert.Equal((tutorial ? "true" : "false", -80f, true, false),
-                (Pref("Tutorial"), Get(mm.mixer, "AudioVol"), mm.loadingScreen.activeSelf, select.enabled));
-            Assert.Contains(mm.loadingScreen.GetComponent<Image>().sprite, images);
+                (Pref("Tutorial"), Get(mm.mixer, "AudioVol"), mm.loadingScreen.activeSelf, Menu.SelectCanvas.enabled));
+            Assert.Contains(mm.loadingScreen.GetComponent<Image>().sprite, mm.loadingImages);
 
             Play.Frames(2);
             Assert.Equal((true, "33.3", false), (mm.slider.value is > 0.3f and < 0.4f, mm.progressText.text[..4], mm.loadingImage.sprite == mm.anyKeySprite));
@@ -78,10 +45,12 @@ public class MenuTests : IDisposable
             Assert.Equal((1f, "100%"), (mm.slider.value, mm.progressText.text));
             Assert.Equal((mm.anyKeySprite, new Vector2(300, 40)), (mm.loadingImage.sprite, mm.loadingImage.rectTransform.sizeDelta));
             Play.Seconds(2);
-            Assert.Equal(("MainMenu", null), (Active, GameObject.Find("Battlefield")));
+            Assert.Equal("MainMenu", Active);
 
             Play.Key(KeyCode.Space);
-            Assert.Equal(("Level", true), (Active, GameObject.Find("Battlefield") != null && mm == null));
+            Assert.Equal(("Battle", true), (Active, mm == null && Level.Core != null));
+            Play.Frames(1);  // the battle's Options set the volume back
+            Assert.Equal(Db(0.8f), Get(Level.MasterMixer, "AudioVol"));
         }
     }
 
@@ -90,13 +59,13 @@ public class MenuTests : IDisposable
     {
         Play.Reset();
         Time.timeScale = 0;
-        BuildMenu(false);
-        Play.Frames(1);
+        BuildMenu();
+        var mm = Menu.Manager;
         Assert.Equal(1f, Time.timeScale);
         mm.ChangeMenuCanvas(); mm.OptionsMenu();
-        Assert.True(select.enabled && options.enabled);
+        Assert.True(Menu.SelectCanvas.enabled && Menu.OptionsCanvas.enabled);
         mm.ChangeMenuCanvas(); mm.OptionsMenu();
-        Assert.False(select.enabled || options.enabled);
+        Assert.False(Menu.SelectCanvas.enabled || Menu.OptionsCanvas.enabled);
         mm.OpenUrl("https://example.org");
         mm.ExitApplication();
         Assert.Equal(("https://example.org", true), (Application.openedURL, Application.quitRequested));
@@ -104,51 +73,15 @@ public class MenuTests : IDisposable
 
     // J2: loadout selection
 
-    ChoicesController cc; Canvas selectCanvas; Button equip, start; Transform des;
-    ChoicesHover[] soldiers, upgrades; Image[] headers = new Image[2];
+    ChoicesController cc; Button equip, start; Transform des;
+    ChoicesHover[] soldiers, upgrades;
 
-    static readonly FieldInfo ChoiceType = typeof(ChoicesHover).GetField("choicesType", BindingFlags.NonPublic | BindingFlags.Instance);
-
-    static ChoicesHover Choice(Transform inside, int type, int index)
+    void BuildLoadout()
     {
-        var img = UI<Image>(inside);
-        img.sprite = new Sprite { rect = new Rect(0, 0, 64, 80) };
-        img.transform.position = new Vector3(100 + 60 * index, 300 - 100 * type, 0);
-        if (type == 0) UI<Image>(img.transform);  // a soldier's portrait
-        var ch = img.gameObject.AddComponent<ChoicesHover>();
-        ChoiceType.SetValue(ch, Enum.ToObject(ChoiceType.FieldType, type));
-        ch.index = index;
-        (ch.name, ch.LongDes, ch.shortDes, ch.howToUse, ch.howToUseDetails) = ("N" + index, "L", "S", "H", "D");
-        return ch;
+        BuildMenu();
+        Menu.PlayButton.onClick.Invoke();
+        (cc, equip, start, des, soldiers, upgrades) = (Menu.Choices, Menu.EquipButton, Menu.StartButton, Menu.Description, Menu.Soldiers, Menu.Upgrades);
     }
-
-    void BuildLoadout() => Host.Load(() =>
-    {
-        var root = (selectCanvas = UI<Canvas>()).transform;
-        NewCanvasManager().OpenCanvas(selectCanvas);
-        des = UI<Image>(root, "ChoicesDescription").transform;
-        UI<Image>(UI<Image>(des).transform);  // the picture, then name, long, short and how-to texts
-        for (int i = 0; i < 4; i++) UI<Text>(des);
-        UI<Text>(des.GetChild(4));
-        equip = UI<Image>(root, "EquipButton").gameObject.AddComponent<Button>();
-        UI<Image>(root, "RemoveButton").gameObject.AddComponent<Button>();
-        cc = new GameObject("ChoicesController").AddComponent<ChoicesController>();
-        cc.startBattleButton = start = UI<Button>(root);
-        Image[] Slots() => Enumerable.Range(0, 5).Select(i => UI<Image>(root)).ToArray();
-        (cc.finalSoldiers, cc.finalUpgrades) = (Slots(), Slots());
-        (cc.soldiersCheckFull, cc.upgradesCheckFull) = (UI<Image>(root), UI<Image>(root));
-        cc.soldiersCheckFull.enabled = cc.upgradesCheckFull.enabled = false;
-        cc.insides = new GameObject[2];
-        for (int t = 0; t < 2; t++)
-        {
-            var tab = UI<Image>(root).transform;  // a tab: its header with a label, then six choices inside
-            UI<Text>((headers[t] = UI<Image>(tab)).transform);
-            var inside = (cc.insides[t] = UI<Image>(tab).gameObject).transform;
-            var chs = Enumerable.Range(0, 6).Select(i => Choice(inside, t == 0 ? 0 : 3, i)).ToArray();
-            if (t == 0) soldiers = chs; else upgrades = chs;
-        }
-        cc.insides[1].SetActive(false);
-    });
 
     static void Enter(ChoicesHover ch) => ch.OnPointerEnter(new PointerEventData(null));
     static void Exit(ChoicesHover ch) => ch.OnPointerExit(new PointerEventData(null));
@@ -177,10 +110,12 @@ public class MenuTests : IDisposable
         var slots = cc.finalUpgrades.Select(s => s.sprite).ToArray();
         DoubleClick(upgrades[5]);  // already equipped: nothing changes
         Assert.Equal(slots, cc.finalUpgrades.Select(s => s.sprite).ToArray());
-        Assert.Single(RemoveButtons(upgrades[5]));
+        var remove = Assert.Single(RemoveButtons(upgrades[5]));
+        cc.ChangeInside(0);  // the last clicked choice loses its highlight, its remove button stays red
+        Assert.Equal((Color.white, Color.red), (upgrades[5].GetComponent<Image>().color, remove.GetComponent<Image>().color));
 
         cc.SetSelectedPref();
-        Assert.Equal(("4,2,0,1,3,", "0,5,2,3,4,"), (Pref("SelectedUnits"), Pref("SelectedUpgrades")));
+        Assert.Equal(("4,2,0,1,3,", "10,20,12,13,14,"), (Pref("SelectedUnits"), Pref("SelectedUpgrades")));
     }
 
     [Fact]
@@ -193,14 +128,14 @@ public class MenuTests : IDisposable
         Play.Seconds(0.3f);
         Assert.Equal((false, null), (ch.isEquiped, cc.finalSoldiers[0].sprite));
         var texts = des.GetComponentsInChildren<Text>();
-        Assert.Equal(new[] { "N2", "L", "S", "H", "D" }, texts.Where(t => t.enabled).Select(t => t.text));
+        Assert.Equal(new[] { ch.name, ch.LongDes, ch.shortDes, ch.howToUse, ch.howToUseDetails }, texts.Where(t => t.enabled).Select(t => t.text));
         var picture = des.GetChild(0).GetComponent<Image>();
         Assert.Equal((ch.GetComponent<Image>().sprite, new Vector2(59, 75), Color.green),
             (picture.sprite, picture.rectTransform.sizeDelta, ch.transform.GetChild(0).GetComponent<Image>().color));
         Assert.Equal(ch.transform.position + new Vector3(28.5f, -40.5f, 0), equip.transform.position);
 
         cc.ChangeInside(1);
-        Assert.Equal((false, true, 0.5f), (cc.insides[0].activeSelf, cc.insides[1].activeSelf, headers[0].color.a));
+        Assert.Equal((false, true, 0.5f), (cc.insides[0].activeSelf, cc.insides[1].activeSelf, cc.insides[0].transform.parent.GetChild(0).GetComponent<Image>().color.a));
         Assert.True(texts.All(t => !t.enabled) && equip.transform.position == new Vector3(2000, 2000, 0));
     }
 
@@ -209,7 +144,7 @@ public class MenuTests : IDisposable
     {
         Play.Reset();
         BuildLoadout();
-        selectCanvas.transform.localScale = new Vector3(0.5f, 0.5f, 1);
+        Menu.SelectCanvas.transform.localScale = new Vector3(0.5f, 0.5f, 1);
         for (int i = 0; i < 5; i++) DoubleClick(soldiers[i]);
         var ch = soldiers[2];
         var remove = Assert.Single(RemoveButtons(ch));
@@ -225,44 +160,15 @@ public class MenuTests : IDisposable
 
     // J3: options
 
-    Options o; CanvasManager cm; Canvas canvas; CanvasScaler[] scalers; AudioMixer master, music;
-    PostProcessLayer pp; StressReceiver clouds; CameraManager rig;
+    Options o; AudioMixer master = Level.MasterMixer, music = Level.MusicMixer;
+    PostProcessLayer pp; StressReceiver clouds;
+    static float UiScale => UnityEngine.Object.FindObjectsOfType<CanvasScaler>().Select(c => c.scaleFactor).Distinct().Single();
 
-    // Each dropdown and slider calls its Options method on a change, as the scene wires them.
-    void BuildOptions(bool start = true)
+    void BuildOptions()
     {
-        Host.Load(() =>
-        {
-            cm = NewCanvasManager();
-            var cam = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            (pp, clouds) = (cam.AddComponent<PostProcessLayer>(), cam.AddComponent<StressReceiver>());
-            rig = new GameObject("CameraRig").AddComponent<CameraManager>();
-            canvas = UI<Canvas>();
-            scalers = new[] { canvas.gameObject.AddComponent<CanvasScaler>(), UI<Canvas>().gameObject.AddComponent<CanvasScaler>() };
-            o = new GameObject("Options").AddComponent<Options>();
-            Dropdown Drop(UnityAction<int> set, int count)
-            {
-                var d = UI<Dropdown>(canvas.transform);
-                d.AddOptions(Enumerable.Repeat("", count).ToList());
-                d.onValueChanged.AddListener(set);
-                return d;
-            }
-            Slider Slide(float value, UnityAction<float> set)
-            {
-                var s = UI<Slider>(canvas.transform);
-                (s.minValue, s.value) = (0.0001f, value);
-                s.onValueChanged.AddListener(set);
-                return s;
-            }
-            o.resolutionDropdwon = Drop(o.SetResolution, 0);
-            (o.shadowsDropdown, o.ppDropdown, o.cameraShakeDropdown) = (Drop(o.ChangeShadows, 2), Drop(o.ChangePP, 2), Drop(o.ChangeClouds, 2));
-            (o.TextureDropdown, o.antiAliasingDropdown) = (Drop(o.ChangeTexture, 4), Drop(o.ChangeAntiAliasing, 4));
-            (o.audioSlider, o.musicSlider) = (Slide(0.8f, o.SetVolume), Slide(0.15f, o.SetMusicVolume));
-            (o.masterMixer, o.musicMixer) = (master, music) = (new AudioMixer(), new AudioMixer());
-            (o.cloudsProjector, o.postProccessing, o.cameraManager) = (clouds, pp, rig);
-            (o.cameraSpeedText, o.cameraFocalLengthext) = (UI<Text>(canvas.transform), UI<Text>(canvas.transform));
-        });
-        if (start) Play.Frames(1);
+        BuildMenu();
+        o = Menu.Options;
+        (pp, clouds) = (Camera.main.GetComponent<PostProcessLayer>(), Camera.main.GetComponent<StressReceiver>());
     }
 
     [Fact]
@@ -279,19 +185,20 @@ public class MenuTests : IDisposable
         Assert.Equal((Db(0.8f), Db(0.15f)), (Get(master, "AudioVol"), Get(music, "MusicVol")));
         Assert.Equal(new[] { "1280 x 720", "1920 x 1080" }, o.resolutionDropdwon.options.Select(x => x.text));
 
-        // Saved settings, a fresh start: each one is applied.
+        // Saved settings, a fresh start: each one is applied, the texture and 8x anti-aliasing at
+        // index 0 too, where the dropdowns do not change.
         Host.Reset();
-        foreach (var (k, v) in new[] { ("shadows", "0"), ("texture", "1"), ("pp", low ? "1" : "2"), ("antiAlaising", "2"), ("resSet", "Yes") })
+        foreach (var (k, v) in new[] { ("shadows", "0"), ("texture", "0"), ("pp", low ? "1" : "2"), ("antiAlaising", "0"), ("resSet", "Yes") })
             PlayerPrefs.SetString(k, v);
         PlayerPrefs.SetInt("clouds", 1);
         PlayerPrefs.SetInt("Res", 0);
         PlayerPrefs.SetFloat("Audio", 0.5f);
         PlayerPrefs.SetFloat("music", 0.3f);
-        shadows = ShadowQuality.Disable;
+        (shadows, masterTextureLimit, antiAliasing) = (ShadowQuality.Disable, 2, 2);
         BuildOptions();
-        Assert.Equal((ShadowQuality.All, 1, 2, low, false), (shadows, masterTextureLimit, antiAliasing, pp.enabled, clouds.enabled));
+        Assert.Equal((ShadowQuality.All, 0, 8, low, false), (shadows, masterTextureLimit, antiAliasing, pp.enabled, clouds.enabled));
         Assert.Equal((Db(0.5f), Db(0.3f), 0.5f, 0.3f), (Get(master, "AudioVol"), Get(music, "MusicVol"), o.audioSlider.value, o.musicSlider.value));
-        Assert.Equal((1280, 720, 0.65f), (Screen.width, Screen.height, scalers[1].scaleFactor));
+        Assert.Equal((1280, 720, 0.65f), (Screen.width, Screen.height, UiScale));
 
         // The player picks each option in turn: applied and saved.
         for (int v = 3; v >= 0; v--)
@@ -310,7 +217,7 @@ public class MenuTests : IDisposable
         (o.audioSlider.value, o.musicSlider.value) = (1f, 0.5f);
         Assert.Equal((0f, Db(0.5f), 1f, 0.5f), (Get(master, "AudioVol"), Get(music, "MusicVol"), PlayerPrefs.GetFloat("Audio"), PlayerPrefs.GetFloat("music")));
         o.resolutionDropdwon.value = 1;
-        Assert.Equal((1920, 1080, 1, 1f), (Screen.width, Screen.height, PlayerPrefs.GetInt("Res"), scalers[1].scaleFactor));
+        Assert.Equal((1920, 1080, 1, 1f), (Screen.width, Screen.height, PlayerPrefs.GetInt("Res"), UiScale));
     }
 
     [Fact]
@@ -329,44 +236,41 @@ public class MenuTests : IDisposable
         for (int i = 0; i < widths.Length; i++)
         {
             o.SetResolution(i);
-            Assert.Equal((widths[i], i, scales[i], scales[i]), (Screen.width, PlayerPrefs.GetInt("Res"), scalers[0].scaleFactor, scalers[1].scaleFactor));
+            Assert.Equal((widths[i], i, scales[i]), (Screen.width, PlayerPrefs.GetInt("Res"), UiScale));
         }
         Screen.SetResolution(1920, 1080, true);
     }
 
     [Fact]
-    public void J3_KeysCameraAndSceneButtons()
+    public void J3_PauseMenuOptionsKeysCameraAndSceneButtons()
     {
         Play.Reset();
-        buildScene = i => { if (i == 1) BuildOptions(false); else new GameObject("Menu"); };
-        SceneManager.LoadScene(1);
+        Level.Build();
         Play.Frames(1);
-        var pause = UI<Canvas>();
-        cm.OpenCanvas(pause);
-        cm.OpenCanvas(canvas);  // opening one hides the one before
-        Assert.False(pause.enabled);
-        Play.Key(KeyCode.Escape);
-        Assert.Equal((false, 0), (canvas.enabled, cm.equipedCanvass.Count));
-        Play.Key(KeyCode.Escape);  // nothing open: nothing happens
-        Assert.DoesNotContain(Play.Logs, x => x.StartsWith("Exception"));
+        var (cm, canvas) = (Level.CanvasManager, Level.OptionsCanvas);
+        o = Level.Options;
+        Play.Key(KeyCode.Escape);  // the pause menu, and its options button
+        Level.PauseMenu.transform.Find("Options").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal((0f, true), (Time.timeScale, canvas.enabled));
+        Play.Key(KeyCode.Escape);  // closes the screen, the game stays paused
+        Assert.Equal((false, 0, 0f), (canvas.enabled, cm.equipedCanvass.Count, Time.timeScale));
         Play.Key(KeyCode.K);
         Assert.False(PlayerPrefs.HasKey("shadows"));
 
+        var rig = Level.CameraRig.GetComponent<CameraManager>();
         o.SetCameraSpeed(2f);
         Assert.Equal((10f, 40f, "10"), (rig.inOustSpeed, rig.lateralSpeed, o.cameraSpeedText.text));
         var focal = Camera.main.focalLength;
         o.SetCameraFOV(1f);
         Assert.Equal(focal * 1.5f, Camera.main.focalLength, 3);
 
-        var before = o;
         PlayerPrefs.SetString("Tutorial", "true");
         Time.timeScale = 0;
         o.ApplicationReload();
-        Assert.Equal(("Level", 1f, "false"), (Active, Time.timeScale, Pref("Tutorial")));
-        Assert.True(before == null && o != null);
+        Assert.Equal(("Battle", 1f, "false"), (Active, Time.timeScale, Pref("Tutorial")));
+        Assert.True(o == null && Level.Options != null);
         Time.timeScale = 0;
-        o.ApplicationMainMenu();
-        Assert.Equal(("MainMenu", 1f), (Active, Time.timeScale));
-        Assert.NotNull(GameObject.Find("Menu"));
+        Level.Options.ApplicationMainMenu();
+        Assert.Equal(("MainMenu", 1f, true), (Active, Time.timeScale, Menu.Manager != null));
     }
 }
