@@ -168,7 +168,7 @@ public class Core : MonoBehaviour
             }
         }
 
-        // M and N add or remove 50 points directly. M also folds in every kill counted so far,
+        // M and N add or remove 50 points directly. M also folds in every kill not yet paid,
         // because AddPoints includes them.
         if (Input.GetKeyDown(KeyCode.M))
         {
@@ -510,9 +510,9 @@ public class Core : MonoBehaviour
     }
 
     /// <summary>
-    /// Converts kills into points. Neither addAmount nor the kill totals are cleared here, so every
-    /// call counts all kills so far. Example: 50 + 2 units × 100 + 30 enemy points = 280, which is
-    /// not reduced; a total of 1200 gives 480.
+    /// Converts the kills since the last call into points, then clears addAmount and the kill
+    /// totals. Example: 50 + 2 units × 100 + 30 enemy points = 280, which is not reduced; a total
+    /// of 1200 gives 480.
     /// </summary>
     public void AddPoints()
     {
@@ -542,6 +542,9 @@ public class Core : MonoBehaviour
         }
 
         commanderPoints += (int)addAmount;
+        addAmount = 0;
+        unitDead = 0;
+        enemyDeadCP = 0;
         commanderPointsText.text = commanderPoints.ToString();
         CheckAbilityMoney();
         

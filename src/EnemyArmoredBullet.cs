@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Bullet fired by armored enemies; only objects tagged "Unit" are hit, anything else is passed
-/// through until the lifetime runs out.
+/// Bullet fired by armored enemies; hits objects tagged "Unit" and damages the Core, anything
+/// else is passed through until the lifetime runs out.
 /// </summary>
 public class EnemyArmoredBullet : MonoBehaviour
 {
@@ -26,7 +26,7 @@ public class EnemyArmoredBullet : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // For the case to trigger Collition with units
+        // For the case to trigger Collition with units and the Core
 
         if (other.tag == "Unit")
         {   
@@ -41,6 +41,12 @@ public class EnemyArmoredBullet : MonoBehaviour
             blood.transform.LookAt(transform);
             Destroy(blood, 1.5f);
             Destroy(this.gameObject);
+        }
+        else if (other.tag == "Core")
+        {
+            // Started on the Core, so the coroutine outlives this bullet.
+            Core core = other.GetComponent<Core>();
+            core.StartCoroutine(core.CoreDamage((int)damage));
         }
         
     }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Rocket that explodes on hitting a Unit or Block and deals falloff damage to every Unit inside
-/// damageRadius.
+/// damageRadius; it also damages the Core it hits.
 /// </summary>
 public class GRBazBullet : MonoBehaviour
 {
@@ -76,6 +76,12 @@ public class GRBazBullet : MonoBehaviour
 
             Destroy(expFX, 1f);
             Destroy(this.gameObject);
+        }
+        else if (other.tag == "Core")
+        {
+            // Started on the Core, so the coroutine outlives this rocket.
+            Core core = other.GetComponent<Core>();
+            core.StartCoroutine(core.CoreDamage((int)damage));
         }
 
     }

@@ -20,10 +20,10 @@ public class BaseTests
         Play.Frames(1);
     }
 
-    /// <summary>A rifleman on lane `lane`; walking ones head for point `next` (or the lane's first).</summary>
-    static EnemyUnit Enemy(int lane, float z, int next = 0, bool walk = true, int health = 40)
+    /// <summary>A rifleman (or `prefab`) on lane `lane`; walking ones head for point `next` (or the lane's first).</summary>
+    static EnemyUnit Enemy(int lane, float z, int next = 0, bool walk = true, int health = 40, EnemyUnit prefab = null)
     {
-        var e = Object.Instantiate(Level.EnemyM1Prefab, new Vector3(Level.Paths[lane - 1].position.x, 0.5f, z), Quaternion.identity);
+        var e = Object.Instantiate(prefab ?? Level.EnemyM1Prefab, new Vector3(Level.Paths[lane - 1].position.x, 0.5f, z), Quaternion.identity);
         e.pathSelecter = lane;
         e.maxHealth = health;
         if (walk) e.SetPlaced(true);
@@ -57,6 +57,8 @@ public class BaseTests
             Host.Frame(Play.Dt);
             Clip<EnemyM1Controller>();
             Clip<M1Controller>();
+            Clip<ArmoredController>();
+            Clip<BazookaController>();
         }
         return done != null && done();
     }
@@ -73,11 +75,18 @@ public class BaseTests
         }
     }
 
-    // J5: enemy fire at the end of the lane lowers the base's health and its text; at 0 the game is over,
-    // and the restart button reloads the level at speed 1.
+    // J5: enemy fire at the end of the lane lowers the base's health and its text (the armoured car's and the
+    // bazooka's too); at 0 the game is over, and the restart button reloads the level at speed 1.
     [Fact]
     public void EnemyFireBringsTheBaseDownAndRestartReloadsTheLevel()
     {
+        foreach (bool car in new[] { true, false })
+        {
+            Start();
+            var e = Enemy(15, 35, next: 11, prefab: car ? Level.EnemyArmoredPrefab : Level.EnemyBazookaPrefab);
+            Assert.True(Run(30, () => Core.coreHealth < Level.BaseHealth));
+            Assert.Equal(Level.BaseHealth - (int)e.damage, Core.coreHealth);
+        }
         Start();
         Assert.Equal("100", Core.healthText.text);
         for (int lane = 14; lane <= 17; lane++) Enemy(lane, 35, next: 11);
@@ -143,7 +152,8 @@ public class BaseTests
         Assert.Equal(Color.red, Point(Wire));
     }
 
-    // J5 rule: AddPoints keeps a smaller share of larger totals (dead defenders count 100 each).
+    // J5 rule: AddPoints keeps a smaller share of larger totals (dead defenders count 100 each) and pays
+    // each kill once.
     [Fact]
     public void AddPointsKeepsASmallerShareOfLargerTotals()
     {
@@ -158,6 +168,8 @@ public class BaseTests
             for (int i = 0; i < dead; i++) Core.UnitDead();
             Play.Key(KeyCode.M);
             Assert.Equal(expected, Core.CommanderPoints());
+            Play.Key(KeyCode.M);
+            Assert.Equal(expected + 50, Core.CommanderPoints());
         }
     }
 
