@@ -84,14 +84,13 @@ public class M1Controller : MonoBehaviour
         {
             Vector3 rayDerection = transform.TransformDirection(Vector3.down) * 10;
             // Landing completes only when a CanPlaceOn surface is hit within 10 units and the unit
-            // is within 0.1 of it; it descends 2.5 units per second, so each frame step must stay
-            // below that window.
+            // is within 0.1 of it, or this frame's step (2.5 units per second) would reach it.
             if (Physics.Raycast(transform.position, rayDerection, out collisionHit, 10f))
             {
                 if (collisionHit.transform.tag == "CanPlaceOn")
                 {
                     Debug.DrawRay(transform.position, rayDerection, Color.cyan);
-                    if (Vector3.Distance(transform.position, collisionHit.point) <= 0.1f)
+                    if (Vector3.Distance(transform.position, collisionHit.point) <= Mathf.Max(0.1f, 2.5f * Time.deltaTime))
                     {
                         if(upgradesManager.upgradesDic["T1I2"])
                         {

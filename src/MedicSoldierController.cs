@@ -78,8 +78,9 @@ public class MedicSoldierController : MonoBehaviour
                 {
                     healingElapsedTime = 0;
 
-                    // Check if the Unit is more than an amount of health.
-                    if (!upgradesManager.upgradesDic["T2I3"])
+                    // Check if the Unit is more than an amount of health; from 75% it is topped up,
+                    // with T2I3 too.
+                    if (!upgradesManager.upgradesDic["T2I3"] || u.Health() >= u.MaxHealth() * 0.75f)
                     {
                         // Heal the Unit
                         if (u.Health() >= u.MaxHealth() * 0.75f)
@@ -97,8 +98,8 @@ public class MedicSoldierController : MonoBehaviour
                     }
                     else
                     {
-                        // With T2I3 every tick heals half of the missing health, truncated. With
-                        // 100 and 40 that is 30, and it never fully tops up through this path.
+                        // With T2I3, below 75% each tick heals half of the missing health,
+                        // truncated. With 100 and 40 that is 30.
                         int combinedAmount = (int)((u.MaxHealth() - u.Health()) * 0.5f);
 
                         u.SetUnderHealing(false);               // Ended healing...

@@ -170,12 +170,7 @@ public class Unit : MonoBehaviour {
     }
     public void Heal(int value){
         health += value;
-        // The fill scale is fixed and does not use maxHealth. Below 100 max health, a health of 7
-        // fills 0.7. Otherwise a health of 45 fills 0.45.
-        if(maxHealth < 100)
-            healthbar.fillAmount = health * 0.1f;    
-        else if(maxHealth >= 100)
-            healthbar.fillAmount = health * 0.01f;   
+        healthbar.fillAmount = health / maxHealth;
 
         HealEffect(); 
     }
@@ -232,11 +227,11 @@ public class Unit : MonoBehaviour {
         if(underHealing == false)
             health -= value;     
         
-        // The bar is shown only while the core's health UI flag is on.
-        if(healthbar != null && core.healthUIEnable == true){
+        // The bar is shown only while the core's health UI flag is on, but its fill always follows.
+        if(healthbar != null && core.healthUIEnable == true)
             healthBarCanvas.enabled = true;
+        if(healthbar != null)
             healthbarScript.UpdateHealthbar(maxHealth, health);
-        } 
 
         // The dead flag makes the death branch run once, even if later hits keep lowering health.
         if(health <= 0 && dead == false){

@@ -248,8 +248,12 @@ public class DefenderTests
         Start();
         var m1 = Place(0, new Vector3(-12, 0, -40));
         Foe(Level.EnemyArmoredPrefab, new Vector3(-7.75f, 0.5f, -40), true);
+        var bar = m1.healthbar.transform.parent.GetComponent<Canvas>();
+        Play.Key(KeyCode.U);    // bars hidden: the hits still reach the fill
         Assert.True(Run(10, () => m1.health < m1.maxHealth && !m1.IsDead()));
-        Assert.True(m1.healthbar.transform.parent.GetComponent<Canvas>().enabled);
+        Assert.False(bar.enabled);
+        Play.Key(KeyCode.U);
+        Assert.True(bar.enabled);
         Assert.Equal(m1.health / m1.maxHealth, m1.healthbar.fillAmount, 3);
         Assert.True(Run(20, () => m1.IsDead()));
         Assert.True(m1.GetComponent<Animator>().GetBool("Dead") && m1.rangeObject == null);
@@ -261,7 +265,8 @@ public class DefenderTests
     }
 
     // Passive rifleman upgrades: with T1I0 an emptied magazine throws one grenade, which bursts on the road
-    // and hurts enemies by distance; with T1I2 a paratrooper that lands heals the defenders around it.
+    // and hurts enemies by distance; with T1I2 a paratrooper that lands heals the defenders around it, and the
+    // bar shows the share healed. At X2.5 a step longer than the 0.1 landing window still lands.
     [Fact]
     public void GrenadeOnEmptyMagazineAndHealingOnLanding()
     {
@@ -276,11 +281,11 @@ public class DefenderTests
         Assert.Equal(1, grenades);
         Assert.Equal(40 - 40 / 3f, Hp(grazed), 2);
 
-        var wounded = Place(0, new Vector3(-30, 0, 20));
-        wounded.TakeDamage(70, 0, Vector3.zero);
-        Unit Drop(float x)   // as LandingUnit drops one
+        var wounded = Place(1, new Vector3(-30, 0, 20));    // machine gunner, 150
+        wounded.TakeDamage(120, 0, Vector3.zero);
+        Unit Drop(float x, float y = 6)   // as LandingUnit drops one
         {
-            var para = Obj.Instantiate(Level.M1ParaPrefab, new Vector3(x, 6, 20), Quaternion.identity);
+            var para = Obj.Instantiate(Level.M1ParaPrefab, new Vector3(x, y, 20), Quaternion.identity);
             para.landing = true;
             Assert.True(Run(5, () => para.IsPlaced()));
             return para;
@@ -289,7 +294,10 @@ public class DefenderTests
         Assert.True(first.parachuteGO == null && first.rangeObject.activeSelf && wounded.health == 30);
         Upgrade("T1I2");
         Drop(-33);
-        Assert.Equal(80, wounded.health);
+        Assert.Equal(105, wounded.health);
+        Assert.Equal(0.7f, wounded.healthbar.fillAmount, 3);
+        for (int i = 0; i < 2; i++) Level.Canvas.GetChild(3).GetChild(2).GetComponent<Button>().onClick.Invoke();  // X2.5
+        Drop(-45, 6.11f);   // steps of 0.125 go from 0.11 above the ground to below it
         NoErrors();
     }
 
@@ -317,7 +325,7 @@ public class DefenderTests
     }
 
     // Medic rules: the weakest listed defender first; a tick heals 35% of what is missing, or makes it whole
-    // from 75%; T2I3 heals half of what is missing, never whole at once; T3I1 triples the tent's range.
+    // from 75%; with T2I3 a tick below 75% heals half of what is missing; T3I1 triples the tent's range.
     [Fact]
     public void MedicHealsTheWeakestFirstByItsRulesAndUpgrades()
     {
@@ -343,8 +351,8 @@ public class DefenderTests
         units[0].TakeDamage(70, 0, Vector3.zero);
         watch();
         ticks.Clear();
-        Assert.True(Run(30, () => ticks.Count == 3, watch));
-        Assert.Equal("A65 C75 A82", string.Join(" ", ticks));
+        Assert.True(Run(30, () => ticks.Count == 5, watch));
+        Assert.Equal("A65 C75 A82 C100 A100", string.Join(" ", ticks));
         NoErrors();
     }
 
