@@ -21,7 +21,7 @@ const float ClipLength = 0.3f, ClipEvent = 0.2f;
 var clips = new Dictionary<MonoBehaviour, float>();
 var next = new Dictionary<MonoBehaviour, float>();
 
-// Defenders to place, by soldier slot (1 and 2 by their keys, the others by their buttons), beside the road.
+// Defenders to place, by soldier slot (0 and 1 by keys 1 and 2, the others by their buttons), beside the road.
 var plan = new (int slot, Vector3 at)[]
 {
     (0, new Vector3(-12, 0, -30)), (1, new Vector3(12, 0, 40)), (0, new Vector3(-12, 0, 0)), (2, new Vector3(13, 0, 10)),
@@ -43,8 +43,8 @@ for (int frame = 0; frame < 200000 && gameTime < GameTimeLimit; frame++)
         {
             if (frame > 0 && mouse.currentUnit == null && Level.Money.Check(mouse.units[slot].unitPrice) && Time.timeScale > 0)
             {
-                if (slot == 1) Input.PressKey(KeyCode.Alpha1);
-                else if (slot == 2) Input.PressKey(KeyCode.Alpha2);
+                if (slot == 0) Input.PressKey(KeyCode.Alpha1);
+                else if (slot == 1) Input.PressKey(KeyCode.Alpha2);
                 else mouse.soldiersButtons[slot].onClick.Invoke();
                 step = 1;
             }

@@ -116,14 +116,14 @@ public class MouseController : MonoBehaviour
             }
         }
 
-        // Keys 1 and 2 map to slots 1 and 2, not 0 and 1, since slots are zero-based.
+        // Keys 1 and 2 give the first two slots, 0 and 1, as the soldier buttons number them.
         if (Input.GetKeyDown(KeyCode.Alpha1))
         {
-            InstantiateUnit(1);
+            InstantiateUnit(0);
         }
         else if (Input.GetKeyDown(KeyCode.Alpha2))
         {
-            InstantiateUnit(2);
+            InstantiateUnit(1);
         }
         if (currentUnit != null)
         {

@@ -106,7 +106,11 @@ public class PlacementTests
         Build();
         var mouse = Level.Mouse;
         Play.AimAt(Free);
-        Play.Key(KeyCode.Alpha1);                       // slot 1: machine gunner, 300
+        Play.Key(KeyCode.Alpha1);                       // slot 0: rifleman
+        Play.Frames(3);
+        Assert.Equal("M1", mouse.currentUnit.unitType);
+        Play.Click(1);
+        Play.Key(KeyCode.Alpha2);                       // slot 1: machine gunner, 300
         Play.Frames(3);
         var mg = mouse.currentUnit;
         Assert.Equal("MG", mg.unitType);
