@@ -34,8 +34,8 @@ public class TutorialManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Advances one tutorial picture per call; after ten pictures it hides the image and starts the
-    /// waves.
+    /// Advances one tutorial picture per call; after ten pictures it hides the image and the
+    /// tutorial's canvas, with its Next button, and starts the waves.
     /// </summary>
     public void SetImage()
     {
@@ -44,6 +44,7 @@ public class TutorialManager : MonoBehaviour
         if (nextImage >= 10)
         {
             mainImage.enabled = false;
+            tutorialCanvas.enabled = false;
             spawner.BeginSpawning();
             return;
         }

@@ -171,9 +171,11 @@ public class WaveTests
             Assert.Empty(Enemies());
         }
 
-        // Closing the last picture hides it and starts counting, with the commander's dialogue first.
+        // Closing the last picture hides it and the tutorial's canvas with its Next button, and starts
+        // counting, with the commander's dialogue first.
         Level.TutorialNext.onClick.Invoke();
         Assert.False(tm.mainImage.enabled);
+        Assert.False(tm.tutorialCanvas.enabled);
         Assert.Equal(State.COUNTING, ws.state);
         Play.Frames(1);
         Assert.True(Open);
