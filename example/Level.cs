@@ -58,7 +58,7 @@ public static class Level
     public static Mine MinePrefab;
     public static Barbwire BarbwirePrefab;
     public static Rigidbody GrenadePrefab;
-    public static Shell ShellPrefab;
+    public static Shell ShellPrefab, PooledShellPrefab;
     public static M1Bullet M1BulletPrefab;
     public static MGBullet MGBulletPrefab;
     public static SniperBullet SniperBulletPrefab;
@@ -162,6 +162,10 @@ public static class Level
         Body(shell, false, true);
         shell.AddComponent<destroyMe>().deathtimer = 2f;
         ShellPrefab = shell.AddComponent<Shell>();
+        // The pool's casing, reused rather than destroyed, so it has no destroyMe (J13).
+        var pooledShell = Host.Prefab("PooledShell");
+        Body(pooledShell, false, true);
+        PooledShellPrefab = pooledShell.AddComponent<Shell>();
 
         M1BulletPrefab = Bullet<M1Bullet>("M1Bullet"); M1BulletPrefab.bloodImpact = Blood; M1BulletPrefab.force = 5;
         MGBulletPrefab = Bullet<MGBullet>("MGBullet"); MGBulletPrefab.bloodImpact = Blood; MGBulletPrefab.force = 5;
@@ -651,7 +655,7 @@ public static class Level
         // The shell pool and its spawner (J13).
         var pooler = Go("ObjectPooler");
         Pooler = pooler.AddComponent<ObjectPooler>();
-        Pooler.pools.Add(new ObjectPooler.Pool { tag = "Shells", prefab = ShellPrefab.gameObject, type = ObjectPooler.Pooltype.GameObject, size = 10 });
+        Pooler.pools.Add(new ObjectPooler.Pool { tag = "Shells", prefab = PooledShellPrefab.gameObject, type = ObjectPooler.Pooltype.GameObject, size = 10 });
         Go("ShellSpawner", null, new Vector3(40, 5, 60)).AddComponent<SpawningTest>();
     }
 

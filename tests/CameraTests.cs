@@ -26,11 +26,15 @@ public class CameraTests
         });
         Assert.Equal(rig.startingZoom, cam.orthographicSize);
 
+        // W alone moves it: the Vertical axis comes from the held key. A likewise through Horizontal.
         Input.SetKey(KeyCode.W, true);
-        Input.SetAxis("Vertical", 1f);
         Play.Frames(10);
         Input.SetKey(KeyCode.W, false);
         Assert.Equal(rig.lateralSpeed * 0.2f, rig.transform.position.z, 3);
+        Input.SetKey(KeyCode.A, true);
+        Play.Frames(10);
+        Input.SetKey(KeyCode.A, false);
+        Assert.Equal(-rig.lateralSpeed * 0.2f, rig.transform.position.x, 3);
 
         Input.SetKey(KeyCode.Q, true);
         Play.Frames(10);

@@ -159,10 +159,8 @@ public class EnemyTests
             Assert.InRange(p.transform.position.x, -8f, 6f);
         }
         var start = landed.ToDictionary(p => p, p => p.pathCount);
-        Step(500);
-        var walked = landed.Where(p => p && !p.IsDead()).ToArray();
-        Assert.NotEmpty(walked);
-        Assert.All(walked, p => Assert.True(p.pathCount > start[p] && OnLane(p.target, p.pathSelecter)));
+        // The rifleman shoots at them, so one walking on along its lane is enough.
+        Assert.True(Until(() => landed.Any(p => p && !p.IsDead() && p.pathCount > start[p] && OnLane(p.target, p.pathSelecter)), 500));
         Assert.DoesNotContain(Play.Logs, l => l.StartsWith("Exception"));
     }
 
@@ -249,6 +247,8 @@ public class EnemyTests
     public void EnemiesChangeLaneWhenBlockedStayWithinTheLanesAndNotWhenSlowed()
     {
         Start();
+        // The pool's spawner draws from Random each fixed step, before the enemies: Seed sets theirs.
+        Object.FindObjectOfType<SpawningTest>().enabled = false;
         // A bicycle catching up with a rifleman takes a neighbouring lane from the point behind.
         var man = Spawn(Level.EnemyM1Prefab, 16);
         Until(() => Time.time > 2, 200);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -44,5 +45,20 @@ public class PoolTests
 
         Assert.Null(pooler.SpawnFromPool("Nothing", Vector3.zero, Quaternion.identity));
         Assert.Contains("Warning: Pool with tag Nothing doesn't exist", Play.Logs);
+    }
+
+    // J13 on the battle level: after 10 s of play the pool's casings are still alive and reused in turn.
+    [Fact]
+    public void LevelPoolKeepsItsCasingsAlive()
+    {
+        Play.Reset();
+        Level.Build();
+        Play.Seconds(10);
+        var seen = new List<GameObject>();
+        for (int i = 0; i < 11; i++) seen.Add(Level.Pooler.SpawnFromPool("Shells", Vector3.zero, Quaternion.identity));
+        Assert.All(seen, s => Assert.True(s));
+        Assert.Equal(10, seen.Distinct().Count());
+        Assert.Same(seen[0], seen[10]);
+        Assert.DoesNotContain(Play.Logs, l => l.StartsWith("Exception"));
     }
 }

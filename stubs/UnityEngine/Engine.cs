@@ -15,18 +15,22 @@ namespace UnityEngine
         Mouse0, Mouse1, Mouse2
     }
 
-    /// <summary>Answers what the host set for the frame; down flags clear after each frame.</summary>
+    /// <summary>Answers what the host set for the frame; down flags clear after each frame. The Horizontal and
+    /// Vertical axes come from the held keys, as Unity's default input manager maps them.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; private set; }
 
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
         public static bool anyKey => held.Count > 0;
-        public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
+        public static float GetAxis(string name)
+            => name == "Horizontal" ? Axis(KeyCode.D, KeyCode.RightArrow, KeyCode.A, KeyCode.LeftArrow)
+             : name == "Vertical" ? Axis(KeyCode.W, KeyCode.UpArrow, KeyCode.S, KeyCode.DownArrow) : 0f;
+        static float Axis(KeyCode plus, KeyCode plusAlt, KeyCode minus, KeyCode minusAlt)
+            => (GetKey(plus) || GetKey(plusAlt) ? 1f : 0f) - (GetKey(minus) || GetKey(minusAlt) ? 1f : 0f);
 
         // Host side.
         public static void SetKey(KeyCode k, bool isHeld) { if (isHeld) held.Add(k); else held.Remove(k); }
@@ -34,9 +38,8 @@ namespace UnityEngine
         public static void SetMouseButton(int b, bool isHeld) => SetKey(KeyCode.Mouse0 + b, isHeld);
         public static void PressMouseButton(int b) => PressKey(KeyCode.Mouse0 + b);
         public static void SetMousePosition(Vector3 p) => mousePosition = p;
-        public static void SetAxis(string name, float v) => axes[name] = v;
         internal static void EndFrame() => down.Clear();
-        internal static void Reset() { held.Clear(); down.Clear(); axes.Clear(); mousePosition = Vector3.zero; }
+        internal static void Reset() { held.Clear(); down.Clear(); mousePosition = Vector3.zero; }
     }
 
     public class Camera : Behaviour

@@ -75,6 +75,8 @@ namespace UnityEngine
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
+    public class MissingReferenceException : SystemException { public MissingReferenceException(string message) : base(message) { } }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -104,6 +106,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            if (destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.\nYour script should either check if it is null or you should not destroy the object.");
             if (_activeSelf == value) return;
             bool was = activeInHierarchy;
             _activeSelf = value;
