@@ -34,7 +34,6 @@ public static class Menu
     public static ChoicesHover[] Soldiers;
     /// <summary>Upgrades in tier order; a choice's index is its tier digit then its index digit.</summary>
     public static ChoicesHover[] Upgrades;
-    public static MenuUnit[] MenuUnits;
 
     static readonly string[,] SoldierTexts =
     {
@@ -78,13 +77,12 @@ public static class Menu
             Manager.optionsMenu = OptionsCanvas;
 
             // Soldiers in the background, each starting its shooting clip on its own.
-            MenuUnits = new MenuUnit[3];
             for (int i = 0; i < 3; i++)
             {
                 var soldier = Go("MenuSoldier" + i, null, new Vector3(-3 + 3 * i, 0, 0));
                 soldier.AddComponent<Animator>();
                 Go("Model", soldier.transform).AddComponent<MeshRenderer>();
-                MenuUnits[i] = soldier.AddComponent<MenuUnit>();
+                soldier.AddComponent<MenuUnit>();
             }
         });
     }

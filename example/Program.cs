@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 const float FrameTime = 0.02f, GameTimeLimit = 900f;
 Debug.unityLogger.logEnabled = Array.IndexOf(args, "--log") >= 0;
@@ -28,7 +29,7 @@ Console.WriteLine($"Options: volume 0.5 saved as {PlayerPrefs.GetFloat("Audio")}
 // click; then the upgrades tab: grenade, double magazine, wide blast, rapid fire, war bonds.
 Menu.PlayButton.onClick.Invoke();
 foreach (var i in new[] { 0, 3, 2, 4 }) DoubleClick(Menu.Soldiers[i]);
-Menu.Soldiers[4].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+Menu.Soldiers[4].GetComponentInChildren<Button>().onClick.Invoke();
 Console.WriteLine($"Select: {Menu.Soldiers[4].name} removed, start button interactable: {Menu.StartButton.interactable}");
 ClickThenEquip(Menu.Soldiers[1]);
 DoubleClick(Menu.Soldiers[5]);
