@@ -80,6 +80,16 @@ public static class Level
     /// <summary>The audio mixers: assets that both scenes' scripts share.</summary>
     public static readonly AudioMixer MasterMixer = new AudioMixer(), MusicMixer = new AudioMixer();
 
+    /// <summary>The defenders' names, in Units order; the menu's choices show them too.</summary>
+    public static readonly string[] UnitNames = { "Rifleman", "Bazooka", "Sniper", "Machine gunner", "Bicycle bomber", "Medic tent", "Armoured car" };
+    /// <summary>The upgrades' titles by tier and index, as UpgradePrefabs holds them; the menu's choices show them too.</summary>
+    public static readonly string[][] UpgradeTitles =
+    {
+        new[] { "Grenade", "Field rations", "Medical drop", "Time to prepare", "Marksmanship" },
+        new[] { "Double magazine", "Wide blast", "Reinforced bicycle", "Trained medics", "Spare parts", "Bipods", "Slowing rounds" },
+        new[] { "Concussion rockets", "Field hospital", "Rapid fire", "Scopes", "War bonds" },
+    };
+
     /// <summary>The loadout Build saves when none is saved: rifleman, machine gunner, sniper,
     /// bazooka, medic tent; grenade, double magazine, wide blast, rapid fire, war bonds.</summary>
     public const string DefaultUnits = "0,3,2,1,5,", DefaultUpgrades = "10,20,21,32,34,";
@@ -223,34 +233,34 @@ public static class Level
         // Defenders. The range trigger is the last child and starts inactive (SetPlaced turns it on);
         // the range image is moved under the world canvas by Unit.Start.
         Transform b, s;
-        M1Prefab = Defender("Rifleman", "M1", 100, 100, 15, out b, out s);
+        M1Prefab = Defender(UnitNames[0], "M1", 100, 100, 15, out b, out s);
         M1Prefab.damage = 10; M1Prefab.bulletSpeed = 40; M1Prefab.fireRate = 1f;
         M1(M1Prefab, b, s);
         M1ParaPrefab = Defender("Paratrooper", "M1", 100, 100, 15, out b, out s, para: true);
         M1ParaPrefab.damage = 10; M1ParaPrefab.bulletSpeed = 40; M1ParaPrefab.fireRate = 1f;
         M1(M1ParaPrefab, b, s);
 
-        BazookaPrefab = Defender("Bazooka", "Bazooka", 200, 100, 15, out b, out s);
+        BazookaPrefab = Defender(UnitNames[1], "Bazooka", 200, 100, 15, out b, out s);
         BazookaPrefab.damage = 60; BazookaPrefab.bulletSpeed = 25; BazookaPrefab.fireRate = 3f;
         var baz = BazookaPrefab.gameObject.AddComponent<UnitBazController>();
         baz.bullet = USBazBulletPrefab; baz.shell = ShellPrefab; baz.bulletProjector = b; baz.shellProjector = null;
         baz.magazineCapacity = 1; baz.relaodingDelay = 3; baz.sound = new AudioClip();
 
-        SniperPrefab = Defender("Sniper", "Sniper", 250, 80, 25, out b, out s);
+        SniperPrefab = Defender(UnitNames[2], "Sniper", 250, 80, 25, out b, out s);
         SniperPrefab.damage = 60; SniperPrefab.bulletSpeed = 40; SniperPrefab.fireRate = 2.5f;
         var sn = SniperPrefab.gameObject.AddComponent<SniperController>();
         sn.bullet = SniperBulletPrefab; sn.shell = ShellPrefab; sn.muzzleFlash = MuzzleFlash; sn.bulletProjector = b; sn.shellProjector = s;
         sn.magazineCapacity = 5; sn.relaodingDelay = 3; sn.waitAnimationToShoot = 0.1f;
         sn.shooting = Sounds(); sn.reloading = Sounds(); sn.audioSourcePrefab = AudioPrefab; sn.blockLayerMask = 1 << BlockLayer;
 
-        MGPrefab = Defender("Machine gunner", "MG", 300, 150, 18, out b, out s, gun: true);
+        MGPrefab = Defender(UnitNames[3], "MG", 300, 150, 18, out b, out s, gun: true);
         MGPrefab.damage = 6; MGPrefab.bulletSpeed = 40; MGPrefab.fireRate = 0.5f;
         var mg = MGPrefab.gameObject.AddComponent<MGController>();
         mg.bullet = MGBulletPrefab; mg.shell = ShellPrefab; mg.muzzleFlash = MuzzleFlash; mg.bulletProjector = b; mg.shellProjector = s;
         mg.magazineCapacity = 30; mg.relaodingDelay = 4; mg.waitAnimationToShoot = 0.1f; mg.slowingPercentage = 0.2f;
         mg.shooting = Sounds(); mg.reloading = Sounds(); mg.audioSourcePrefab = AudioPrefab; mg.blockLayerMask = 1 << BlockLayer;
 
-        BicyclePrefab = Defender("Bicycle bomber", "Bicycle", 150, 50, 10, out b, out s);
+        BicyclePrefab = Defender(UnitNames[4], "Bicycle", 150, 50, 10, out b, out s);
         var bike = BicyclePrefab.gameObject.AddComponent<UnitBicycleController>();
         bike.radious = 6; bike.damage = 80; bike.force = 30; bike.speed = 4; bike.explosion = Explosion;
         bike.explosionsAudio = Sounds(); bike.audioSourcePrefab = AudioPrefab;
@@ -260,11 +270,11 @@ public static class Level
         Go("Model", medic.transform).AddComponent<MeshRenderer>();
         MedicSoldierPrefab = medic.AddComponent<MedicSoldierController>();
         MedicSoldierPrefab.speed = 4; MedicSoldierPrefab.healRate = 1.5f; MedicSoldierPrefab.layerMask = 1 << GroundLayer;
-        MedicPrefab = Defender("Medic tent", "Medic", 200, 200, 12, out b, out s);
+        MedicPrefab = Defender(UnitNames[5], "Medic", 200, 200, 12, out b, out s);
         var tent = MedicPrefab.gameObject.AddComponent<MedicTentController>();
         tent.medicSoldier = MedicSoldierPrefab; tent.range = MedicPrefab.rangeObject.GetComponent<SphereCollider>(); tent.searchRate = 0.2f;
 
-        ArmoredPrefab = Defender("Armoured car", "Armored", 500, 400, 18, out b, out s);
+        ArmoredPrefab = Defender(UnitNames[6], "Armored", 500, 400, 18, out b, out s);
         ArmoredPrefab.damage = 15; ArmoredPrefab.bulletSpeed = 40; ArmoredPrefab.fireRate = 0.5f;
         var arm = ArmoredPrefab.gameObject.AddComponent<UnitArmordController>();
         arm.bullet = UnitArmordBulletPrefab; arm.shell = ShellPrefab; arm.muzzleFlash = MuzzleFlash; arm.bulletProjector = b; arm.shellProjector = s;
@@ -311,27 +321,27 @@ public static class Level
         TsarPlanePrefab.bomb = TsarBombPrefab; TsarPlanePrefab.speed = 12;
 
         // Upgrades: the object name "Upgrade_T<tier>_I<index>" gives the key the units read in
-        // upgradesDic; the Upgrade's own name field is the title the hover panel shows. No script
-        // reads T1I1, T2I4, T2I5 or T3I3: those four only keep the indices in line.
+        // upgradesDic; the Upgrade's own name field is its title in UpgradeTitles, which the hover
+        // panel shows. No script reads T1I1, T2I4, T2I5 or T3I3: those four only keep the indices in line.
         UpgradePrefabs = new[]
         {
-            new[] { Up(1, 0, "Grenade", UpgradeType.Passive, UpgradeTarget.M1, 150),
-                    Up(1, 1, "Field rations", UpgradeType.Passive, UpgradeTarget.All, 100),
-                    Up(1, 2, "Medical drop", UpgradeType.Passive, UpgradeTarget.M1, 200),
-                    Up(1, 3, "Time to prepare", UpgradeType.Passive, UpgradeTarget.Begin, 100),
-                    Up(1, 4, "Marksmanship", UpgradeType.Passive, UpgradeTarget.M1, 150) },
-            new[] { Up(2, 0, "Double magazine", UpgradeType.Avtivable, UpgradeTarget.All, 100),
-                    Up(2, 1, "Wide blast", UpgradeType.Passive, UpgradeTarget.Bazooka, 250),
-                    Up(2, 2, "Reinforced bicycle", UpgradeType.Passive, UpgradeTarget.Bicycle, 150),
-                    Up(2, 3, "Trained medics", UpgradeType.Passive, UpgradeTarget.Medic, 200),
-                    Up(2, 4, "Spare parts", UpgradeType.Passive, UpgradeTarget.Armored, 150),
-                    Up(2, 5, "Bipods", UpgradeType.Passive, UpgradeTarget.Mg, 150),
-                    Up(2, 6, "Slowing rounds", UpgradeType.Avtivable, UpgradeTarget.All, 120) },
-            new[] { Up(3, 0, "Concussion rockets", UpgradeType.Passive, UpgradeTarget.Bazooka, 250),
-                    Up(3, 1, "Field hospital", UpgradeType.Passive, UpgradeTarget.Medic, 200),
-                    Up(3, 2, "Rapid fire", UpgradeType.Avtivable, UpgradeTarget.All, 150),
-                    Up(3, 3, "Scopes", UpgradeType.Passive, UpgradeTarget.Sniper, 150),
-                    Up(3, 4, "War bonds", UpgradeType.Passive, UpgradeTarget.Begin, 100) },
+            new[] { Up(1, 0, UpgradeType.Passive, UpgradeTarget.M1, 150),
+                    Up(1, 1, UpgradeType.Passive, UpgradeTarget.All, 100),
+                    Up(1, 2, UpgradeType.Passive, UpgradeTarget.M1, 200),
+                    Up(1, 3, UpgradeType.Passive, UpgradeTarget.Begin, 100),
+                    Up(1, 4, UpgradeType.Passive, UpgradeTarget.M1, 150) },
+            new[] { Up(2, 0, UpgradeType.Avtivable, UpgradeTarget.All, 100),
+                    Up(2, 1, UpgradeType.Passive, UpgradeTarget.Bazooka, 250),
+                    Up(2, 2, UpgradeType.Passive, UpgradeTarget.Bicycle, 150),
+                    Up(2, 3, UpgradeType.Passive, UpgradeTarget.Medic, 200),
+                    Up(2, 4, UpgradeType.Passive, UpgradeTarget.Armored, 150),
+                    Up(2, 5, UpgradeType.Passive, UpgradeTarget.Mg, 150),
+                    Up(2, 6, UpgradeType.Avtivable, UpgradeTarget.All, 120) },
+            new[] { Up(3, 0, UpgradeType.Passive, UpgradeTarget.Bazooka, 250),
+                    Up(3, 1, UpgradeType.Passive, UpgradeTarget.Medic, 200),
+                    Up(3, 2, UpgradeType.Avtivable, UpgradeTarget.All, 150),
+                    Up(3, 3, UpgradeType.Passive, UpgradeTarget.Sniper, 150),
+                    Up(3, 4, UpgradeType.Passive, UpgradeTarget.Begin, 100) },
         };
         var carried = Host.Prefab("ActiveUpgrade");
         carried.AddComponent<MeshRenderer>();
@@ -431,10 +441,10 @@ public static class Level
         return e;
     }
 
-    static Upgrade Up(int tier, int index, string title, UpgradeType type, UpgradeTarget target, int price)
+    static Upgrade Up(int tier, int index, UpgradeType type, UpgradeTarget target, int price)
     {
         var u = Host.Prefab("Upgrade_T" + tier + "_I" + index).AddComponent<Upgrade>();
-        u.name = title; u.upgradeType = type; u.upgradeTarget = target; u.price = price;
+        u.name = UpgradeTitles[tier - 1][index]; u.upgradeType = type; u.upgradeTarget = target; u.price = price;
         return u;
     }
 

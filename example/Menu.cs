@@ -35,21 +35,16 @@ public static class Menu
     /// <summary>Upgrades in tier order; a choice's index is its tier digit then its index digit.</summary>
     public static ChoicesHover[] Upgrades;
 
-    static readonly string[,] SoldierTexts =
+    /// <summary>What each soldier does, in Level.UnitNames order.</summary>
+    static readonly string[] SoldierTexts =
     {
-        { "Rifleman", "Eight rounds a clip; throws grenades with the grenade upgrade." },
-        { "Bazooka", "A rocket that hurts every enemy around the hit." },
-        { "Sniper", "Long range and heavy damage; aims at armour first." },
-        { "Machine gunner", "A thirty-round belt whose bullets slow the enemy." },
-        { "Bicycle bomber", "Stands on the bicycle path, rides at an enemy and blows up." },
-        { "Medic tent", "Sends a medic out to heal wounded defenders in range." },
-        { "Armoured car", "Heavy armour and a fast gun." },
-    };
-    static readonly string[][] UpgradeTitles =
-    {
-        new[] { "Grenade", "Field rations", "Medical drop", "Time to prepare", "Marksmanship" },
-        new[] { "Double magazine", "Wide blast", "Reinforced bicycle", "Trained medics", "Spare parts", "Bipods", "Slowing rounds" },
-        new[] { "Concussion rockets", "Field hospital", "Rapid fire", "Scopes", "War bonds" },
+        "Eight rounds a clip; throws grenades with the grenade upgrade.",
+        "A rocket that hurts every enemy around the hit.",
+        "Long range and heavy damage; aims at armour first.",
+        "A thirty-round belt whose bullets slow the enemy.",
+        "Stands on the bicycle path, rides at an enemy and blows up.",
+        "Sends a medic out to heal wounded defenders in range.",
+        "Heavy armour and a fast gun.",
     };
 
     public static void Build()
@@ -153,9 +148,9 @@ public static class Menu
         }
 
         var soldiers = Tab(0, "Soldiers");
-        Soldiers = new ChoicesHover[SoldierTexts.GetLength(0)];
+        Soldiers = new ChoicesHover[UnitNames.Length];
         for (int i = 0; i < Soldiers.Length; i++)
-            Soldiers[i] = Choice(soldiers, 0, i, i, SoldierTexts[i, 0], SoldierTexts[i, 1], "Pick it in battle and place it beside the road.");
+            Soldiers[i] = Choice(soldiers, 0, i, i, UnitNames[i], SoldierTexts[i], "Pick it in battle and place it beside the road.");
         var upgrades = Tab(1, "Upgrades");
         Upgrades = new ChoicesHover[17];
         for (int tier = 0, n = 0; tier < 3; tier++)
@@ -180,10 +175,8 @@ public static class Menu
     /// <summary>A UI element: its transform is a RectTransform, placed in canvas pixels.</summary>
     static T UI<T>(string name, Transform parent, Vector3 position = default, string tag = null) where T : Component
     {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = position;
-        if (tag != null) go.tag = tag;
+        var go = Go(name, parent, position, tag);
+        go.AddComponent<RectTransform>();
         return go.AddComponent<T>();
     }
 
