@@ -677,10 +677,14 @@ public static class Level
             Wave("Assault", 1.5f, 3, 30, 300, (EnemyM1Prefab, 16), (EnemyBicyclePrefab, 3), (EnemyBazookaPrefab, 4), (EnemyArmoredPrefab, 3)),
         };
 
-        // The options screen that the pause menu opens, a canvas of its own. It lies after the Core,
-        // whose Update reads Escape while the screen is still open and leaves it to Options to close.
+        // The options screen that the pause menu opens, a canvas of its own with Back, Restart, MainMenu
+        // and Quit. It lies after the Core, whose Update reads Escape while the screen is still open and
+        // leaves it to Options to close.
         Options = OptionsScreen(CameraRig.GetComponent<CameraManager>(), Camera, out OptionsCanvas);
         Btn(OptionsCanvas.transform, "Back", () => CanvasManager.CloseCanvas());
+        Btn(OptionsCanvas.transform, "Restart", () => Options.ApplicationReload());
+        Btn(OptionsCanvas.transform, "MainMenu", () => Options.ApplicationMainMenu());
+        Btn(OptionsCanvas.transform, "Quit", () => Options.ApplicationQuit());
     }
 
     static void BuildManagers()

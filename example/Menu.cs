@@ -11,16 +11,18 @@ using static Level;
 /// Builds the main menu (scene "MainMenu", build index 0) in code as its scene holds it: the objects
 /// the scripts find by tag, the children they index and the fields the scene sets. Art is blank.
 ///
-/// The main canvas opens the select and options canvases through the CanvasManager and holds the
-/// loading screen. The select canvas holds the description panel, the equip button and the remove
-/// button that Equip copies, the soldiers and upgrades tabs (a header, then the choices inside), the
-/// ten loadout slots and the start button, which saves the loadout and loads the battle. The options
-/// canvas is the one the battle holds too (Level.OptionsScreen). Build registers both scenes and loads
-/// this one; the static fields below point to the objects of the last build.
+/// The main canvas opens the select and options canvases through the CanvasManager, holds the Website
+/// and Exit buttons and the loading screen. The select canvas holds the description panel, the equip
+/// button and the remove button that Equip copies, the soldiers and upgrades tabs (a header, then the
+/// choices inside), the ten loadout slots and the start button, which saves the loadout and loads the
+/// battle. The options canvas is the one the battle holds too (Level.OptionsScreen). Build registers
+/// both scenes and loads this one; the static fields below point to the objects of the last build.
 /// </summary>
 public static class Menu
 {
     public const string SceneName = "MainMenu";
+    /// <summary>The game's page that the Website button opens; the scene holds it, the scripts do not.</summary>
+    public const string WebsiteUrl = "https://example.org/tower-defence";
 
     public static MainMenuManager Manager;
     public static ChoicesController Choices;
@@ -89,6 +91,8 @@ public static class Menu
         main.AddComponent<CanvasScaler>();
         PlayButton = Btn(main.transform, "Play", () => CanvasManager.OpenCanvas(SelectCanvas));
         OptionsButton = Btn(main.transform, "Options", () => CanvasManager.OpenCanvas(OptionsCanvas));
+        Btn(main.transform, "Website", () => Manager.OpenUrl(WebsiteUrl));
+        Btn(main.transform, "Exit", () => Manager.ExitApplication());
 
         Manager = Go("MainMenuManager").AddComponent<MainMenuManager>();
         Manager.MainMenu = canvas;

@@ -16,6 +16,16 @@ public class MenuTests
     static string Pref(string key) => PlayerPrefs.GetString(key);
     static string Active => SceneManager.GetActiveScene().name;
 
+    static void Click(Transform parent, string button) => parent.Find(button).GetComponent<Button>().onClick.Invoke();
+
+    /// <summary>Escape, the pause menu's Options, then that button of the battle's options screen.</summary>
+    static void BattleOption(string button)
+    {
+        Play.Key(KeyCode.Escape);
+        Click(Level.PauseMenu.transform, "Options");
+        Click(Level.OptionsCanvas.transform, button);
+    }
+
     static void BuildMenu(bool start = true)
     {
         Menu.Build();
@@ -66,9 +76,9 @@ public class MenuTests
         Assert.True(Menu.SelectCanvas.enabled && Menu.OptionsCanvas.enabled);
         mm.ChangeMenuCanvas(); mm.OptionsMenu();
         Assert.False(Menu.SelectCanvas.enabled || Menu.OptionsCanvas.enabled);
-        mm.OpenUrl("https://example.org");
-        mm.ExitApplication();
-        Assert.Equal(("https://example.org", true), (Application.openedURL, Application.quitRequested));
+        Click(mm.MainMenu.transform, "Website");
+        Click(mm.MainMenu.transform, "Exit");
+        Assert.Equal((Menu.WebsiteUrl, true), (Application.openedURL, Application.quitRequested));
     }
 
     // J2: loadout selection
@@ -250,7 +260,7 @@ public class MenuTests
         var (cm, canvas) = (Level.CanvasManager, Level.OptionsCanvas);
         o = Level.Options;
         Play.Key(KeyCode.Escape);  // the pause menu, and its options button
-        Level.PauseMenu.transform.Find("Options").GetComponent<Button>().onClick.Invoke();
+        Click(Level.PauseMenu.transform, "Options");
         Assert.Equal((0f, true), (Time.timeScale, canvas.enabled));
         Play.Key(KeyCode.Escape);  // closes the screen, the game stays paused
         Assert.Equal((false, 0, 0f), (canvas.enabled, cm.equipedCanvass.Count, Time.timeScale));
@@ -265,12 +275,14 @@ public class MenuTests
         Assert.Equal(focal * 1.5f, Camera.main.focalLength, 3);
 
         PlayerPrefs.SetString("Tutorial", "true");
-        Time.timeScale = 0;
-        o.ApplicationReload();
+        Play.Key(KeyCode.Escape);  // resumes, so the next Escape pauses again
+        BattleOption("Quit");
+        Assert.True(Application.quitRequested);
+        Click(canvas.transform, "Restart");
         Assert.Equal(("Battle", 1f, "false"), (Active, Time.timeScale, Pref("Tutorial")));
         Assert.True(o == null && Level.Options != null);
-        Time.timeScale = 0;
-        Level.Options.ApplicationMainMenu();
+        Play.Frames(1);
+        BattleOption("MainMenu");
         Assert.Equal(("MainMenu", 1f, true), (Active, Time.timeScale, Menu.Manager != null));
     }
 }
