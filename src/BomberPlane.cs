@@ -45,7 +45,7 @@ public class BomberPlane : MonoBehaviour
             transform.rotation = Quaternion.Slerp(transform.rotation, toRotate, Time.deltaTime * 10f);
         
             Vector3 to = (target - transform.position);
-            transform.Translate(to.normalized * speed * Time.deltaTime, Space.World);
+            transform.Translate(Vector3.ClampMagnitude(to, speed * Time.deltaTime), Space.World);
         }
     }
 

@@ -53,6 +53,7 @@ public class Core : MonoBehaviour
     /// </summary>
     public Mine mine; Mine mineHolder;
     private float commanderPrice;
+    private float barbwirePrice;
     /// <summary>
     /// Selects what follows the mouse while airDrop is true: 0 is a mine, 1 is the paradrop marker
     /// and 2 is the bomber marker, the last two being children of the world canvas.
@@ -424,7 +425,7 @@ public class Core : MonoBehaviour
             }
 
             // Right click cancels placement without spending points. A mine already spawned as a
-            // marker stays in the scene, just inactive.
+            // marker stays in the scene, inactive, until the next Mine call replaces it.
             if (Input.GetMouseButtonDown(1))
             {
                 holder.SetActive(false);
@@ -580,7 +581,7 @@ public class Core : MonoBehaviour
             // Shows the barbed-wire slot grid. Points and cooldown are only taken when a slot is
             // picked in InstantiateBarbwire.
             canvas3d.GetChild(0).GetChild(0).gameObject.SetActive(true);
-            commanderPrice = price;
+            barbwirePrice = price;
         }
     }
 
@@ -599,7 +600,7 @@ public class Core : MonoBehaviour
 
         canvas3d.GetChild(0).GetChild(0).gameObject.SetActive(false);
 
-        StartCoroutine(SubCP(commanderPrice));
+        StartCoroutine(SubCP(barbwirePrice));
         cooldownTimes[3] = cooldownTimesStatic[3];
 
         
@@ -646,9 +647,12 @@ public class Core : MonoBehaviour
 
     public void Tsar(float price)
     {
+        if (GetGameStatus())
+        {
+            return;
+        }
 
-        // Unlike the other abilities this one skips the pause check, and it uses the paradrop's
-        // cooldown slot 0.
+        // It uses the paradrop's cooldown slot 0.
         if (commanderPoints >= price && cooldownTimes[0] <= 0)
         {
             TsarPlane tempTsar = Instantiate(tsarPlane, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.identity);
@@ -704,6 +708,8 @@ public class Core : MonoBehaviour
         // rotation.
         if (commanderPoints >= price && cooldownTimes[1] <= 0)
         {
+            if (mineHolder != null && !mineHolder.placed)
+                Destroy(mineHolder.gameObject);
             mineHolder = Instantiate(mine, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.Euler(new Vector3(-90,0,0)));
 
             mouseFollowIndex = 0;

@@ -437,6 +437,7 @@ public class EnemyUnit : MonoBehaviour
         if (!wounded)
         {
             speed *= value;
+            speedTemp *= value;
             wounded = true;
         }
     }

@@ -45,7 +45,7 @@ public class LandingPlane : MonoBehaviour
             Quaternion rot = Quaternion.LookRotation(target - transform.position);
             transform.rotation = Quaternion.Slerp(transform.rotation, rot, Time.deltaTime);
             var heading = target - transform.position;
-            transform.Translate(heading.normalized * speed * Time.deltaTime, Space.World);
+            transform.Translate(Vector3.ClampMagnitude(heading, speed * Time.deltaTime), Space.World);
         }
     }
 

@@ -45,7 +45,7 @@ public class LandingUnit : MonoBehaviour
             var rotation = Quaternion.LookRotation(lookPos);
             transform.rotation = Quaternion.Slerp(transform.rotation, rotation, Time.deltaTime);
            var heading = target - transform.position;
-            transform.Translate(heading.normalized * speed * Time.deltaTime,Space.World);
+            transform.Translate(Vector3.ClampMagnitude(heading, speed * Time.deltaTime),Space.World);
         }
     }
 

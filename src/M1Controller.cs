@@ -174,7 +174,7 @@ public class M1Controller : MonoBehaviour
                                 // Tilts the projector 45 degrees upward so the grenade is lobbed
                                 // rather than thrown flat.
                                 bulletProjector.eulerAngles += new Vector3(-45, 0, 0);
-                                Rigidbody tempGrenade = Instantiate(grenade, bulletProjector.position - new Vector3(0, 0, 6), bulletProjector.rotation);
+                                Rigidbody tempGrenade = Instantiate(grenade, bulletProjector.position, bulletProjector.rotation);
                                 tempGrenade.GetComponent<Rigidbody>().AddForce(bulletProjector.forward * 20, ForceMode.Impulse);
                             }
                             Reloading();

@@ -61,7 +61,7 @@ public class MedicSoldierController : MonoBehaviour
                 GoToUnit();
                 return;
             }
-            else
+            else if (u.Healer() == this)
             {
                 // Once it is within 3 units, the unit is marked as under healing every frame until
                 // a tick ends.

@@ -45,8 +45,9 @@ public class Mine : MonoBehaviour
                     }
                 }
 
-                // The effect instance is destroyed after 1.5 seconds; the mine goes at once, so it
-                // fires only once.
+                // The effect instance is destroyed after 1.5 seconds. Destroy waits for the frame's
+                // end, so clearing placed keeps a second enemy in the same step from firing it again.
+                placed = false;
                 Destroy(Instantiate(effect, transform.position, Quaternion.identity), 1.5f);
                 Destroy(gameObject);
             }

@@ -362,6 +362,8 @@ public class MouseController : MonoBehaviour
         // GetGameStatus returning true means the match is ending.
         if (core.GetGameStatus()) // if the game ending don't instantiate unit
             return;
+        if (units[unit_id] == null) // an empty slot holds no unit
+            return;
 
         if (currentUnit == null && selectedUnit == null && Time.timeScale > 0)  // only when no unit is being placed or selected and the game is not paused
         {
@@ -417,6 +419,8 @@ public class MouseController : MonoBehaviour
     {
         for (int i = 0; i < units.Length; i++)
         {
+            if (units[i] == null)
+                continue;
             Animator anim = unitGreenPoints[i].GetComponent<Animator>();
             // Reset first so the animation plays once per change rather than staying on.
             anim.SetBool("Change", false);
@@ -443,6 +447,8 @@ public class MouseController : MonoBehaviour
     {
         for (int i = 0; i < upgrads.Length; i++)
         {
+            if (upgrads[i] == null)
+                continue;
             Animator anim = upgradeGreenPoints[i].GetComponent<Animator>();
             anim.SetBool("Change", false);
             if (moneySystem.Check(upgrads[i].price))

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Pools are prebuilt in Start, so SpawnFromPool called from another Start may find poolDictionary
-/// still null.
+/// Pools are prebuilt in Awake, so SpawnFromPool can be called from another component's Start.
 /// </summary>
 public class ObjectPooler : MonoBehaviour
 {
@@ -33,10 +32,10 @@ public class ObjectPooler : MonoBehaviour
     {
         // Last instance to wake wins; only one pooler should exist per scene.
         Instance = this;
+        MakePools();
     }
 
-    // Start is called before the first frame update
-    private void Start()
+    private void MakePools()
     {
         poolDictionary = new Dictionary<string, Queue<GameObject>>();
 

@@ -456,9 +456,9 @@ public class Options : MonoBehaviour
         else
         {
             // The saved index refers to the list built this session. If the display's mode list
-            // differs, it may point at another entry or fall outside the list.
+            // differs, it may point at another entry; the dropdown keeps it inside the list.
             resolutionDropdwon.value = PlayerPrefs.GetInt("Res");
-            SetResolution(PlayerPrefs.GetInt("Res"));
+            SetResolution(resolutionDropdwon.value);
         }
     }
 

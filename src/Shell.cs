@@ -21,7 +21,7 @@ public class Shell : MonoBehaviour, IPooledObject
         float yForce = Random.Range(upForce / 2, upForce);
         float zForce = Random.Range(-sideFroce, sideFroce);
 
-        Vector3 force = new Vector3(xForce, yForce, 0);
+        Vector3 force = new Vector3(xForce, yForce, zForce);
 
         // Assigning velocity directly discards any motion left over from the casing's previous
         // use.

@@ -22,8 +22,7 @@ public class TsarPlane : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // The 0.2 tolerance must exceed the distance covered in one frame (speed × deltaTime), or
-        // the plane can overshoot and circle the point.
+        // The last step stops on the point, so the plane comes within the 0.2 tolerance at any speed.
         if (Vector3.Distance(transform.position, target) < .2f && droped==false)
         {
             Debug.Log("Droping");
@@ -38,13 +37,13 @@ public class TsarPlane : MonoBehaviour
             Quaternion targetRotation = Quaternion.LookRotation(target - transform.position);
             transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime);
             Vector3 moveDir = target - transform.position;
-            transform.Translate(moveDir.normalized * speed * Time.deltaTime, Space.World);
+            transform.Translate(Vector3.ClampMagnitude(moveDir, speed * Time.deltaTime), Space.World);
         }
     }
 
     void Drop()
     {
-        Instantiate(bomb, new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.EulerAngles(new Vector3(-90, 0, 0)));
+        Instantiate(bomb, new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 0)));
         // After the drop, the target becomes dropEnd. The drop check never fires again because
         // droped is already true.
         dropPosition = dropEnd.position;

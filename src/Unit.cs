@@ -169,7 +169,7 @@ public class Unit : MonoBehaviour {
         }
     }
     public void Heal(int value){
-        health += value;
+        health = Mathf.Min(health + value, maxHealth);
         healthbar.fillAmount = health / maxHealth;
 
         HealEffect(); 
@@ -241,6 +241,7 @@ public class Unit : MonoBehaviour {
                 anim.SetBool("Dead", true);
             // Removes whichever child is currently last, so child order decides what disappears.
             Destroy(transform.GetChild(transform.childCount-1).gameObject);
+            Destroy(rangeImg.gameObject);
             mainCollider.isTrigger =false;   
 
             if(applyForce){

@@ -116,7 +116,8 @@ public class UpgradesManager : MonoBehaviour
             var names = name.Split(char.Parse("_"));
             string UpName = names[1] + names[2];
 
-            // Instantiate it
+            // Instantiate it, dropping one still carried
+            DestoryActiveUpgrade();
             upgradeGO = Instantiate(activeUpgrade);
             upgradeGO.name = UpName;
         }

@@ -250,6 +250,7 @@ public class WaveSpawner : MonoBehaviour
                     last = true;
                 }
                 SpawnEnemy(_wave.enemies[i], _wave, last);
+                last = false;
                 yield return new WaitForSeconds(1f / _wave.rate);
             }
             yield return new WaitForSeconds(2f);

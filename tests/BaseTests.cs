@@ -260,7 +260,14 @@ public class BaseTests
         Assert.Equal(400f, Core.CommanderPoints());
         Ability(AirDrop);
         Assert.False(Marker(1).gameObject.activeSelf);
-        Assert.True(Run(20, () => near.IsDead()));
+        float tilt = 0;   // the bomb is dropped nose down, -90 degrees about x
+        Assert.True(Run(20, () =>
+        {
+            var bomb = Object.FindObjectOfType<TsarBomb>();
+            if (bomb != null) tilt = bomb.transform.eulerAngles.x;
+            return near.IsDead();
+        }));
+        Assert.Equal(270f, tilt, 1);
         Assert.Equal(1f, Fill(far));
 
         var target = Standing(0, -20);

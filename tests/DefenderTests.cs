@@ -272,13 +272,21 @@ public class DefenderTests
     {
         Start();
         Upgrade("T1I0");
-        Place(0, new Vector3(-9, 0, 0));
+        var rifle = Place(0, new Vector3(-9, 0, 0));
         Armoured(-7.75f, 0.5f, -12);
-        var hit = Foe(Level.EnemyM1Prefab, new Vector3(-4.7f, 0.5f, -47.5f));
-        var grazed = Foe(Level.EnemyM1Prefab, new Vector3(-4.7f, 0.5f, -51.5f));
+        var hit = Foe(Level.EnemyM1Prefab, new Vector3(-4.7f, 0.5f, -41.5f));
+        var grazed = Foe(Level.EnemyM1Prefab, new Vector3(-4.7f, 0.5f, -45.5f));
         int grenades = 0;
-        Assert.True(Run(15, () => hit.IsDead(), () => grenades = Math.Max(grenades, Obj.FindObjectsOfType<Grenade>().Length)));
+        float thrownFrom = -1;   // the grenade's distance from the rifleman's projector, a frame after the throw
+        Assert.True(Run(15, () => hit.IsDead(), () =>
+        {
+            var thrown = Obj.FindObjectsOfType<Grenade>();
+            if (thrown.Length > 0 && thrownFrom < 0)
+                thrownFrom = Vector3.Distance(thrown[0].transform.position, rifle.GetComponent<M1Controller>().bulletProjector.position);
+            grenades = Math.Max(grenades, thrown.Length);
+        }));
         Assert.Equal(1, grenades);
+        Assert.InRange(thrownFrom, 0, 1);
         Assert.Equal(40 - 40 / 3f, Hp(grazed), 2);
 
         var wounded = Place(1, new Vector3(-30, 0, 20));    // machine gunner, 150
@@ -321,6 +329,33 @@ public class DefenderTests
         Assert.True(Run(5, () => (medic.transform.position - tent.transform.position).magnitude < 3.5f));
         Run(1);
         Assert.False(medic.GetComponent<Animator>().GetBool("Moving"));
+        NoErrors();
+    }
+
+    // Medic rule: a medic whose weakest listed defender is claimed by another tent's medic leaves it to that
+    // medic; it heals no one from afar.
+    [Fact]
+    public void MedicLeavesADefenderClaimedByAnotherTentsMedic()
+    {
+        Start();
+        var tentA = Place(4, new Vector3(-20, 0, 0)).GetComponent<MedicTentController>();
+        var x = Place(0, new Vector3(-28, 0, 0));
+        var y = Place(0, new Vector3(-20, 0, 11));
+        x.TakeDamage(60, 0, Vector3.zero);
+        y.TakeDamage(40, 0, Vector3.zero);
+        Assert.True(Run(5, () => x.Healer() == tentA.medicSoldier && tentA.woundedUnits.Contains(y)));
+        var tentB = Place(4, new Vector3(-20, 0, 22)).GetComponent<MedicTentController>();
+        Assert.True(Run(5, () => y.Healer() == tentB.medicSoldier));
+        y.TakeDamage(40, 0, Vector3.zero);   // now the weakest in tent A's list too
+        int remote = 0;
+        float last = y.health;
+        Assert.True(Run(30, () => y.health == y.maxHealth, () =>
+        {
+            if (y.health == last) return;
+            last = y.health;
+            if (new[] { tentA, tentB }.All(t => (t.medicSoldier.transform.position - y.transform.position).magnitude > 3)) remote++;
+        }));
+        Assert.Equal(0, remote);
         NoErrors();
     }
 

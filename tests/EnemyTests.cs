@@ -164,6 +164,22 @@ public class EnemyTests
         Assert.DoesNotContain(Play.Logs, l => l.StartsWith("Exception"));
     }
 
+    // J10 rule: at X2.5 a frame's step (0.6) is longer than twice the plane's 0.2 drop window; the plane
+    // still stops over the drop point and drops its paratroopers.
+    [Fact]
+    public void LandingPlaneDropsWhenItsStepIsLongerThanTheDropWindow()
+    {
+        Start();
+        for (int i = 0; i < 2; i++) Level.Canvas.GetChild(3).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(2.5f, Time.timeScale);
+        // As a killed air-drop enemy calls it, 60.3 from the drop point: 100 steps end 0.3 short of it.
+        var plane = Object.Instantiate(Level.LandingPlanePrefab, new Vector3(0, 40, -130), Quaternion.identity);
+        plane.dropPosition = new Vector3(0, 10, -69.7f);
+        plane.unitCount = 3;
+        plane.nextTarget = 3;
+        Assert.True(Until(() => Object.FindObjectsOfType<EnemyUnit>().Count(u => u.landing) == 3, 300));
+    }
+
     // Runs frames until done, calling watch after each; false if it never got done.
     static bool Run(Func<bool> done, Action watch, int maxFrames = 3000)
     {

@@ -248,6 +248,13 @@ public class MenuTests
             o.SetResolution(i);
             Assert.Equal((widths[i], i, scales[i]), (Screen.width, PlayerPrefs.GetInt("Res"), UiScale));
         }
+
+        // The saved index 5 on a display with a single mode: that mode is taken.
+        Host.Reset();
+        Screen.resolutions = new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 } };
+        BuildOptions();
+        Screen.resolutions = kept;
+        Assert.Equal((1280, 0), (Screen.width, PlayerPrefs.GetInt("Res")));
         Screen.SetResolution(1920, 1080, true);
     }
 

@@ -148,6 +148,25 @@ public class PlacementTests
         Assert.Equal(2, Object.FindObjectsOfType<Unit>().Length);
     }
 
+    // J7 rule: a loadout saved with fewer than five soldiers and upgrades fills those slots; the markers
+    // still follow the money and a key for an empty slot creates nothing.
+    [Fact]
+    public void FewerThanFiveSavedFillTheirSlotsAndEmptySlotsCreateNothing()
+    {
+        Build("0,", "10,");
+        var mouse = Level.Mouse;
+        Assert.Equal(Color.green, mouse.unitGreenPoints[0].color);
+        Assert.Equal(Color.green, mouse.upgradeGreenPoints[0].color);
+        Play.AimAt(Free);
+        Play.Key(KeyCode.Alpha2);
+        Play.Frames(2);
+        Assert.Null(mouse.currentUnit);
+        Play.Key(KeyCode.Alpha1);
+        Play.Frames(2);
+        Assert.Equal("M1", mouse.currentUnit.unitType);
+        Assert.DoesNotContain(Play.Logs, l => l.StartsWith("Exception"));
+    }
+
     // J7 rules: a bicycle may stand only on its own path (red on the ground and on the enemy path), which
     // shows while it is carried; R turns it a quarter.
     [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 public class PoolTests
 {
-    // J13: pools built at start, spawned in turn, each resetting itself; unknown tag warns and gives null.
+    // J13: pools built on waking, spawned in turn, each resetting itself; unknown tag warns and gives null.
     [Fact]
     public void SpawningTestCyclesThePoolAndShellsResetThemselves()
     {
@@ -26,6 +26,8 @@ public class PoolTests
             spawner.transform.position = new Vector3(4, 1, 2);
             spawner.AddComponent<SpawningTest>();
         });
+        // Awake has run, Start not yet: a spawn from another component's Awake or Start is served.
+        Assert.NotNull(pooler.SpawnFromPool("Shells", Vector3.zero, Quaternion.identity));
 
         var seen = new List<GameObject>();
         for (int i = 0; i < 6; i++)
