@@ -173,7 +173,7 @@ public class ArmoredController : MonoBehaviour
             // Ammunition is spent here, per bullet actually spawned, not in Fire.
             enemyUnit.SubMag(1);
 
-            EnemyArmoredBullet prefabBullet = Instantiate(bullet) as EnemyArmoredBullet;
+            EnemyArmoredBullet prefabBullet = Instantiate(bullet);
 
             prefabBullet.transform.position = bulletProjector.position;
             prefabBullet.transform.rotation = bulletProjector.rotation;
@@ -181,12 +181,12 @@ public class ArmoredController : MonoBehaviour
             prefabBullet.SetSpeed(enemyUnit.BulletSpeed());
             
 
-            GameObject prefabFlash = Instantiate(muzzleFlash) as GameObject;
+            GameObject prefabFlash = Instantiate(muzzleFlash);
             prefabFlash.transform.position = bulletProjector.position;
             prefabFlash.transform.rotation = bulletProjector.rotation;
 
             if(shellProjector != null) {
-                Shell prefabShell = Instantiate(shell) as Shell;
+                Shell prefabShell = Instantiate(shell);
                 prefabShell.transform.position = shellProjector.position;
                 
                 prefabShell.GetComponent<Rigidbody>().AddForce(shellProjector.up * 200);

@@ -223,7 +223,7 @@ public class ChoicesController : MonoBehaviour
     {
         // The remove button's scale is multiplied by the first equipped canvas's scale so it
         // matches that canvas.
-        Vector2 originalScale = (Vector2)canvasManager.equipedCanvass[0].transform.localScale;
+        Vector2 originalScale = canvasManager.equipedCanvass[0].transform.localScale;
         if (num == 0)
         {
             //Soldiers

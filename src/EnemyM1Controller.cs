@@ -233,21 +233,21 @@ public class EnemyM1Controller : MonoBehaviour
             enemyUnit.SubMag(1);
 
             // bullet
-            EnemyM1Bullet m1bullet = Instantiate<EnemyM1Bullet>(bullet);
+            EnemyM1Bullet m1bullet = Instantiate(bullet);
             m1bullet.transform.position = bulletProjector.position;
             m1bullet.transform.rotation = bulletProjector.rotation;
             m1bullet.SetDamage(enemyUnit.Damage());
             m1bullet.SetSpeed(enemyUnit.BulletSpeed());
 
             // muzzle flash
-            GameObject flashObj = Instantiate<GameObject>(muzzleFlash);
+            GameObject flashObj = Instantiate(muzzleFlash);
             flashObj.transform.position = bulletProjector.position;
             flashObj.transform.rotation = bulletProjector.rotation;
 
             if (shellProjector != null)
             {
                 // shell
-                Component cloneShell = Instantiate<Shell>(shell);
+                Component cloneShell = Instantiate(shell);
                 cloneShell.transform.position = shellProjector.position;
                 // Ejects the casing along the ejector's up axis with a fixed force of 200.
                 cloneShell.GetComponent<Rigidbody>().AddForce(shellProjector.up * 200);
@@ -258,7 +258,7 @@ public class EnemyM1Controller : MonoBehaviour
             AudioSource audioSource;
             // A fresh audio source is spawned for each shot so that overlapping shots do not cut
             // each other off.
-            audioSource = Instantiate<AudioSource>(audioSourcePrefab, transform.position, Quaternion.identity).GetComponent<AudioSource>();
+            audioSource = Instantiate(audioSourcePrefab, transform.position, Quaternion.identity).GetComponent<AudioSource>();
             audioSource.clip = shooting[rn];
             audioSource.Play();
             fireEnd = true;

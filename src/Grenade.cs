@@ -49,7 +49,7 @@ public class Grenade : MonoBehaviour
                 }
                 
             }
-            GameObject explosion = Instantiate<GameObject>(effect, transform.position, Quaternion.identity);
+            GameObject explosion = Instantiate(effect, transform.position, Quaternion.identity);
             Destroy(explosion, 1.5f);
             Destroy(gameObject);
         }

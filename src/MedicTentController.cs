@@ -110,7 +110,7 @@ public class MedicTentController : MonoBehaviour
 
                 // Only units below full health with no healer are listed. The distance check
                 // repeats the sphere radius against the unit's centre.
-                if (u.Health() < u.MaxHealth() && !woundedUnits.Contains(u) && !(bool)u.Healer() && Vector3.Distance(transform.position, target.transform.position) <= range2)
+                if (u.Health() < u.MaxHealth() && !woundedUnits.Contains(u) && !u.Healer() && Vector3.Distance(transform.position, target.transform.position) <= range2)
                 {
                     woundedUnits.Add(u);
                 }

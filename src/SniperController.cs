@@ -239,10 +239,9 @@ public class SniperController : MonoBehaviour
             // If the unit cannot slow, the bullet keeps the slowing value from its prefab.
             if (unit.canSlow)
             {
-                bx.SetSlowing((float)unit.slowingSpeed);
+                bx.SetSlowing(unit.slowingSpeed);
             }
-            // Bullet speed is cut to a whole number.
-            bx.SetSpeed((int)unit.BulletSpeed());
+            bx.SetSpeed(unit.BulletSpeed());
             bx.SetUnitTag(unit);
 
             //Instantiating MuzzleFlash
@@ -251,7 +250,7 @@ public class SniperController : MonoBehaviour
             muzzleFlashclone.transform.rotation = bulletProjector.rotation;
 
             //Instantiating shell
-            Shell shellClone = (Shell)Instantiate(shell);
+            Shell shellClone = Instantiate(shell);
             shellClone.transform.position = shellProjector.position;
             shellClone.GetComponent<Rigidbody>().AddForce(shellProjector.up * 200);
             fireEnd = true;
