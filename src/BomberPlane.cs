@@ -53,7 +53,7 @@ public class BomberPlane : MonoBehaviour
         // With unitCount 0 no bomb drops and the delayed Destroy is never scheduled.
         for (int i = 1; i <= unitCount; i++) {
                 Instantiate(bomb, 
-                new Vector3 (this.transform.position.x, this.transform.position.y, this.transform.position.z), 
+                this.transform.position, 
                 Quaternion.Euler(new Vector3(-90, 0, 0)));
             if(i >= unitCount) {
                 dropPosition = dropEnd.position;

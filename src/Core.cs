@@ -311,7 +311,7 @@ public class Core : MonoBehaviour
                         }
                         
                         
-                        holder.transform.position = new Vector3(hit.point.x,hit.point.y,hit.point.z);
+                        holder.transform.position = hit.point;
 
                         // R switches the marker between 0° and 90° yaw.
                         if (Input.GetKeyDown(KeyCode.R)) 
@@ -404,7 +404,7 @@ public class Core : MonoBehaviour
                         }
 
 
-                        holder.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                        holder.transform.position = hit.point;
 
                         if (Input.GetKeyDown(KeyCode.R))
                         {
@@ -594,7 +594,7 @@ public class Core : MonoBehaviour
         Transform spawnPos = canvas3d.GetChild(0).GetChild(0).GetChild(value);
 
         Debug.Log(spawnPos.localEulerAngles);
-        GameObject temp = Instantiate(commanderObjects[0],spawnPos.position, Quaternion.Euler(0f,spawnPos.localEulerAngles.y, spawnPos.localEulerAngles.z)).gameObject;
+        Instantiate(commanderObjects[0],spawnPos.position, Quaternion.Euler(0f,spawnPos.localEulerAngles.y, spawnPos.localEulerAngles.z));
         // Hiding the slot's image marks it as used.
         spawnPos.GetComponent<Image>().enabled = false;
 
@@ -655,7 +655,7 @@ public class Core : MonoBehaviour
         // It uses the paradrop's cooldown slot 0.
         if (commanderPoints >= price && cooldownTimes[0] <= 0)
         {
-            TsarPlane tempTsar = Instantiate(tsarPlane, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.identity);
+            Instantiate(tsarPlane, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.identity);
 
             StartCoroutine(SubCP(price));
 

@@ -33,7 +33,6 @@ public class EnemyArmoredBullet : MonoBehaviour
 
             // Integer Random.Range excludes the upper bound, so each axis is offset by -5 to 4.
             Vector3 hitPos = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            hitPos = new Vector3(hitPos.x, hitPos.y, hitPos.z);
 
             other.GetComponent<Unit>().TakeDamage(damage, force, hitPos);
 

@@ -30,7 +30,6 @@ public class EnemyM1Bullet : MonoBehaviour
         {
             // Integer Random.Range excludes the upper bound, giving an offset of -5 to 4 per axis.
             Vector3 hitPos = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            hitPos = new Vector3(hitPos.x, hitPos.y, hitPos.z);
             other.GetComponent<Unit>().TakeDamage(damage, force, hitPos);
             GameObject blood = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);
             blood.transform.LookAt(transform);

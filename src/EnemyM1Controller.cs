@@ -90,8 +90,7 @@ public class EnemyM1Controller : MonoBehaviour
         {
             // While there is a target, the unit stops moving, faces it and fires; otherwise it
             // walks on and fires only once it reaches the last path point.
-            bool isizq = enemyUnit.AimAndShoot();
-            if (isizq == true)
+            if (enemyUnit.AimAndShoot())
             {
                 transform.LookAt(enemyUnit.Target());
                 anim.SetBool("Firing", true);
@@ -255,10 +254,9 @@ public class EnemyM1Controller : MonoBehaviour
             }
             // audioSource
             int rn = Random.Range(0, shooting.Length);
-            AudioSource audioSource;
             // A fresh audio source is spawned for each shot so that overlapping shots do not cut
             // each other off.
-            audioSource = Instantiate(audioSourcePrefab, transform.position, Quaternion.identity).GetComponent<AudioSource>();
+            AudioSource audioSource = Instantiate(audioSourcePrefab, transform.position, Quaternion.identity).GetComponent<AudioSource>();
             audioSource.clip = shooting[rn];
             audioSource.Play();
             fireEnd = true;

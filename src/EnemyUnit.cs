@@ -395,7 +395,7 @@ public class EnemyUnit : MonoBehaviour
 
 
             GameObject tmpReward = Instantiate(awardText);
-            tmpReward.transform.transform.position = transform.position + new Vector3(0, 5, 0);
+            tmpReward.transform.position = transform.position + new Vector3(0, 5, 0);
 
             // Untagging stops bullets, raycasts and tag lookups from treating the corpse as a live
             // enemy.

@@ -37,7 +37,6 @@ public class GRBazBullet : MonoBehaviour
             // Integer Random.Range excludes the upper bound, so the hit point is offset by -5 to 4
             // per axis; the explosion is also spawned there.
             Vector3 hitPos = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            hitPos = new Vector3(hitPos.x, hitPos.y, hitPos.z);
 
             //Damage Radius
             Collider[] colliders = Physics.OverlapSphere(transform.position, damageRadius); //sphere for detection

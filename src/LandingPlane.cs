@@ -57,7 +57,7 @@ public class LandingPlane : MonoBehaviour
         for (int i = 1; i <= unitCount; i++)
         {
             Debug.Log(pathcounter/2);
-            Transform unit = Instantiate(units[unitNumber], new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.identity).transform;
+            Transform unit = Instantiate(units[unitNumber], transform.position, Quaternion.identity).transform;
             unit.position = new Vector3(unit.position.x, unit.position.y, unit.position.z + (pathcounter/2) + 0.5f);
             unit.GetComponent<EnemyUnit>().landing = true;
             unit.GetComponent<EnemyUnit>().pathSelecter = (int)pathcounter;

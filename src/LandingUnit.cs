@@ -53,8 +53,7 @@ public class LandingUnit : MonoBehaviour
     {
         for (int i = 1; i <= unitCount; i++)
         {
-            Transform unit = Instantiate(units[unitNumber], new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.identity).transform;
-            unit.position = new Vector3(unit.position.x, unit.position.y, unit.position.z);
+            Transform unit = Instantiate(units[unitNumber], transform.position, Quaternion.identity).transform;
             unit.GetComponent<Unit>().landing = true;
 
             // Every drop but the last retargets lastDrop; the last one sends the carrier on to

@@ -35,7 +35,6 @@ public class M1Bullet : MonoBehaviour
             // The hit point is jittered by a whole number from -5 to 4 on each axis, since int
             // Random.Range excludes its upper bound.
             Vector3 popLocation = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            popLocation = new Vector3(popLocation.x, popLocation.y, popLocation.z);
             other.GetComponent<EnemyUnit>().TakeDamage(damage, force, popLocation, unitTag);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);
             GameObject splash = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);

@@ -278,7 +278,7 @@ public class MouseController : MonoBehaviour
                 if (hit.collider.tag == "CanPlaceOn")
                 {
                     unitPB.Placeable();
-                    currentUnit.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                    currentUnit.transform.position = hit.point;
                 }
                 else if (hit.collider.tag == "EnemyPath")
                 {
@@ -288,7 +288,7 @@ public class MouseController : MonoBehaviour
                         unitPB.colliders.Add(currentUnit.mainCollider);
 
                     unitPB.NotPlaceable();
-                    currentUnit.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                    currentUnit.transform.position = hit.point;
                 }
                 else if (hit.collider.tag == "EnemyPathBicycle")
                 {
@@ -298,7 +298,7 @@ public class MouseController : MonoBehaviour
                         unitPB.colliders.Clear();
 
                     unitPB.Placeable();
-                    currentUnit.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                    currentUnit.transform.position = hit.point;
                 }
             }
         }
@@ -344,12 +344,11 @@ public class MouseController : MonoBehaviour
             }
         }
 
-        Unit unitGameObject = currentUnit.GetComponent<Unit>();
         currentUnit.SetPlaced(true);
         currentUnit.EnableRangeCollider(false);
         unitPB.enabled = false;
         currentUnit.EnableRangeImg(false);
-        moneySystem.Sub(unitGameObject.Price());
+        moneySystem.Sub(currentUnit.Price());
         // Cleared before refreshing indicators so the next click selects instead of placing.
         currentUnit = null;
         CheckUnitMoney();

@@ -32,7 +32,6 @@ public class SniperBullet : MonoBehaviour
             // The int overload of Random.Range excludes the upper bound, so each axis offset is
             // from -5 to 4.
             Vector3 vectorForce = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            vectorForce = new Vector3(vectorForce.x, vectorForce.y, vectorForce.z);
             other.GetComponent<EnemyUnit>().TakeDamage(damage, force, vectorForce, unitTag);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);
             GameObject blood = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);

@@ -43,7 +43,7 @@ public class TsarPlane : MonoBehaviour
 
     void Drop()
     {
-        Instantiate(bomb, new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 0)));
+        Instantiate(bomb, transform.position, Quaternion.Euler(new Vector3(-90, 0, 0)));
         // After the drop, the target becomes dropEnd. The drop check never fires again because
         // droped is already true.
         dropPosition = dropEnd.position;

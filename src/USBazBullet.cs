@@ -33,7 +33,6 @@ public class USBazBullet : MonoBehaviour
         if (other.tag == "EnemyUnit" || other.tag == "Block")
         {
             Vector3 point = transform.position + (new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5)));
-            point = new Vector3(point.x, point.y, point.z);
             // The sphere is centred on the rocket, while the random point is only passed on as the
             // hit point and used for the effect.
             Collider[] hitColliders = Physics.OverlapSphere(transform.position, damageRadius);

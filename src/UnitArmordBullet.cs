@@ -29,7 +29,6 @@ public class UnitArmordBullet : MonoBehaviour
             // Random.Range with int arguments excludes the upper bound, so each axis of the offset
             // is an integer from -5 to 4.
             Vector3 point = transform.position + (new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5)));
-            point = new Vector3(point.x, point.y, point.z);
 
             other.GetComponent<EnemyUnit>().TakeDamage(damage, force, point, unitTag);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);

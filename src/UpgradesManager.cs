@@ -145,7 +145,7 @@ public class UpgradesManager : MonoBehaviour
                 // If the upgrade is speed or double ammo, you have to place it on a unit
                 if (hit.collider.tag == "Unit")
                 {
-                    upgradeGO.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                    upgradeGO.transform.position = hit.point;
                     oldUnit = hit.transform.GetComponentsInChildren<Renderer>();
                     foreach (Renderer child in oldUnit)
                     {
@@ -195,7 +195,7 @@ public class UpgradesManager : MonoBehaviour
             // If the hit collider is not null and the upgrade is another type you can just follow the mouse
             if (hit.collider != null && hit.collider.tag != "Unit")
             {
-                upgradeGO.transform.position = new Vector3(hit.point.x, hit.point.y, hit.point.z);
+                upgradeGO.transform.position = hit.point;
             }
         }
 

@@ -261,7 +261,7 @@ public class WaveSpawner : MonoBehaviour
 
     void SpawnEnemy(EnemyUnit _enemy, Wave wave, bool _last) {
         Transform _sp = spawnPoints[pathCounter-1];
-        EnemyUnit unit = Instantiate(_enemy, new Vector3(_sp.position.x, _sp.position.y, _sp.position.z), Quaternion.identity);
+        EnemyUnit unit = Instantiate(_enemy, _sp.position, Quaternion.identity);
         unit.pathSelecter = pathCounter;
         unit.SetPlaced(true);
         // About a 40% chance per unit while drops remain. The decrement changes the serialized
