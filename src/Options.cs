@@ -305,9 +305,9 @@ public class Options : MonoBehaviour
     /// Index 0 enables all shadows and any other index disables them. The stored string mirrors the
     /// dropdown index.
     /// </summary>
-    public void ChangeShadows(int TextureIndex)
+    public void ChangeShadows(int shadowsIndex)
     {
-        if (TextureIndex == 0)
+        if (shadowsIndex == 0)
         {
             QualitySettings.shadows = UnityEngine.ShadowQuality.All;
             PlayerPrefs.SetString("shadows", "0");
@@ -322,9 +322,9 @@ public class Options : MonoBehaviour
     /// <summary>
     /// Dropdown index 1 turns the clouds component off. Every other index turns it on.
     /// </summary>
-    public void ChangeClouds(int TextureIndex)
+    public void ChangeClouds(int cloudsIndex)
     {
-        if (TextureIndex == 1)
+        if (cloudsIndex == 1)
         {
             cloudsProjector.enabled = false;
             PlayerPrefs.SetInt("clouds", 1);
@@ -341,9 +341,9 @@ public class Options : MonoBehaviour
     /// Index 1 disables post-processing and stores "2". Every other index enables it and stores
     /// "1", matching the mapping read in Start.
     /// </summary>
-    public void ChangePP(int TextureIndex)
+    public void ChangePP(int ppIndex)
     {
-        if (TextureIndex == 1)
+        if (ppIndex == 1)
         {
             postProccessing.enabled = false;
             PlayerPrefs.SetString("pp", "2");
@@ -467,24 +467,23 @@ public class Options : MonoBehaviour
         if (PlayerPrefs.GetString("resSet") == "")
         {
             // Splitting "1920 x 1080" on spaces gives ["1920","x","1080"]. Element 0 is the width
-            // and element 2 is the height, despite the variable names.
-            string[] a = options[resolutionIndex].Split(' ');
-            int height = int.Parse(a[0]);
-            int width = int.Parse(a[2]);
-            Screen.SetResolution(height, width, Screen.fullScreen, 60);
-            // Passes the first number of the label, the width, so the UI scale follows horizontal
-            // resolution.
-            RescalUI(height);
+            // and element 2 is the height.
+            string[] dimensions = options[resolutionIndex].Split(' ');
+            int width = int.Parse(dimensions[0]);
+            int height = int.Parse(dimensions[2]);
+            Screen.SetResolution(width, height, Screen.fullScreen, 60);
+            // Passes the width, so the UI scale follows horizontal resolution.
+            RescalUI(width);
             PlayerPrefs.SetInt("Res", resolutionIndex);
             PlayerPrefs.SetString("resSet", "Yes");
         }
         else
         {
-            string[] a = options[resolutionIndex].Split(' ');
-            int height = int.Parse(a[0]);
-            int width = int.Parse(a[2]);
-            Screen.SetResolution(height, width, Screen.fullScreen, 60);
-            RescalUI(height);
+            string[] dimensions = options[resolutionIndex].Split(' ');
+            int width = int.Parse(dimensions[0]);
+            int height = int.Parse(dimensions[2]);
+            Screen.SetResolution(width, height, Screen.fullScreen, 60);
+            RescalUI(width);
             PlayerPrefs.SetInt("Res", resolutionIndex);
         }
 
