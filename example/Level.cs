@@ -189,7 +189,7 @@ public static class Level
         Body(shell, false, true);
         shell.AddComponent<destroyMe>().deathtimer = 2f;
         ShellPrefab = shell.AddComponent<Shell>();
-        // The pool's casing, reused rather than destroyed, so it has no destroyMe (J13).
+        // The pool's casing, reused rather than destroyed, so it has no destroyMe.
         var pooledShell = Host.Prefab("PooledShell");
         Body(pooledShell, false, true);
         PooledShellPrefab = pooledShell.AddComponent<Shell>();
@@ -689,7 +689,7 @@ public static class Level
 
     static void BuildManagers()
     {
-        // The shell pool and its spawner (J13).
+        // The shell pool and its spawner.
         var pooler = Go("ObjectPooler");
         Pooler = pooler.AddComponent<ObjectPooler>();
         Pooler.pools.Add(new ObjectPooler.Pool { tag = "Shells", prefab = PooledShellPrefab.gameObject, type = ObjectPooler.Pooltype.GameObject, size = 10 });
