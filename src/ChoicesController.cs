@@ -249,8 +249,8 @@ public class ChoicesController : MonoBehaviour
 
                     var removebtn = Instantiate(removeButton, ch.equipImage.position, Quaternion.identity)
                         .GetComponent<Button>();
-                    var scale = removebtn.transform;
-                    scale.localScale = (Vector2)scale.localScale * originalScale;
+                    var removeTransform = removebtn.transform;
+                    removeTransform.localScale = (Vector2)removeTransform.localScale * originalScale;
                     removebtn.GetComponent<Image>().color = Color.red;
                     // Named after the sprite so the copy can be found in the hierarchy.
                     removebtn.name = s.ToString();
@@ -301,8 +301,8 @@ public class ChoicesController : MonoBehaviour
                     ch.SetToEquiped(true);
 
                     var removebtn = Instantiate(removeButton, ch.equipImage.position, Quaternion.identity).GetComponent<Button>();
-                    var scale = removebtn.transform;
-                    scale.localScale = (Vector2)scale.localScale * originalScale;
+                    var removeTransform = removebtn.transform;
+                    removeTransform.localScale = (Vector2)removeTransform.localScale * originalScale;
                     removebtn.GetComponent<Image>().color = Color.red;
                     removebtn.name = s.ToString();
                     removebtn.transform.parent = ch.transform;
@@ -418,19 +418,19 @@ public class ChoicesController : MonoBehaviour
     /// </summary>
     public void SetSelectedPref()
     {
-        string testing = "";
+        string unitsPref = "";
         for (var i = 0; i < selectedSoldersIndex.Length; i++)
         {
-            testing = testing + selectedSoldersIndex[i] + ",";
+            unitsPref = unitsPref + selectedSoldersIndex[i] + ",";
         }
-        PlayerPrefs.SetString("SelectedUnits", testing);
+        PlayerPrefs.SetString("SelectedUnits", unitsPref);
 
-        string test = "";
+        string upgradesPref = "";
         for (var i = 0; i < selectedUpgradesIndex.Length; i++)
         {
-            test = test + selectedUpgradesIndex[i] + ",";
+            upgradesPref = upgradesPref + selectedUpgradesIndex[i] + ",";
         }
-        PlayerPrefs.SetString("SelectedUpgrades", test);
+        PlayerPrefs.SetString("SelectedUpgrades", upgradesPref);
         
     }
 }

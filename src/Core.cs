@@ -43,7 +43,7 @@ public class Core : MonoBehaviour
     public GameObject[] uiElements;
 
     public LayerMask layerMaskGorund;
-    private bool airDrop;
+    private bool placingAbility;
     public LandingUnit lp;
     public TsarPlane tsarPlane;
     public BomberPlane bomberPlane;
@@ -55,8 +55,8 @@ public class Core : MonoBehaviour
     private float commanderPrice;
     private float barbwirePrice;
     /// <summary>
-    /// Selects what follows the mouse while airDrop is true: 0 is a mine, 1 is the paradrop marker
-    /// and 2 is the bomber marker, the last two being children of the world canvas.
+    /// Selects what follows the mouse while placingAbility is true: 0 is a mine, 1 is the paradrop
+    /// marker and 2 is the bomber marker, the last two being children of the world canvas.
     /// </summary>
     private int mouseFollowIndex;
 
@@ -225,7 +225,7 @@ public class Core : MonoBehaviour
 
         // Placement mode: the marker follows the ground hit under the cursor. Its colour and the
         // left click's effect depend on the surface tag and the ability.
-        if (airDrop)
+        if (placingAbility)
         {
 
             GameObject holder = null;
@@ -259,7 +259,7 @@ public class Core : MonoBehaviour
                             if (Input.GetMouseButtonDown(0))
                             {
                                 holder.SetActive(false);
-                                airDrop = false;
+                                placingAbility = false;
 
                                 if (mouseFollowIndex == 1)
                                 { 
@@ -369,7 +369,7 @@ public class Core : MonoBehaviour
                             if (Input.GetMouseButtonDown(0))
                             {
                                 holder.SetActive(false);
-                                airDrop = false;
+                                placingAbility = false;
 
                                 if (mouseFollowIndex == 1)
                                 {
@@ -429,7 +429,7 @@ public class Core : MonoBehaviour
             if (Input.GetMouseButtonDown(1))
             {
                 holder.SetActive(false);
-                airDrop = false;
+                placingAbility = false;
             }
 
 
@@ -623,7 +623,7 @@ public class Core : MonoBehaviour
             this.canvas3d.GetChild(0).GetChild(1).gameObject.SetActive(true);
 
             mouseFollowIndex = 1;
-            airDrop = true;
+            placingAbility = true;
 
             commanderPrice = price;
  
@@ -677,7 +677,7 @@ public class Core : MonoBehaviour
         {
             this.canvas3d.GetChild(0).GetChild(2).gameObject.SetActive(true);
             mouseFollowIndex = 2;
-            airDrop = true;
+            placingAbility = true;
 
             commanderPrice = price;
         }
@@ -686,11 +686,11 @@ public class Core : MonoBehaviour
 
     private void StartAirBomber(Vector3 start, Vector3 end)
     {
-        BomberPlane tempLanding = Instantiate(bomberPlane, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.identity);
+        BomberPlane bomber = Instantiate(bomberPlane, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.identity);
 
-        tempLanding.dropPosition = start;
-        tempLanding.lastDrop = end;
-        tempLanding.unitCount = 3;
+        bomber.dropPosition = start;
+        bomber.lastDrop = end;
+        bomber.unitCount = 3;
         
 
         cooldownTimes[2] = cooldownTimesStatic[2];
@@ -713,7 +713,7 @@ public class Core : MonoBehaviour
             mineHolder = Instantiate(mine, GameObject.FindGameObjectWithTag("LandingProjector").transform.position, Quaternion.Euler(new Vector3(-90,0,0)));
 
             mouseFollowIndex = 0;
-            airDrop = true;
+            placingAbility = true;
 
             commanderPrice = price;
         }
@@ -810,17 +810,17 @@ public class Core : MonoBehaviour
     {
         for(int x = 0; x < abilitiesPrices.Length; x++)
         {
-            Animator temp = abilityGreenPoints[x].GetComponent<Animator>();
+            Animator anim = abilityGreenPoints[x].GetComponent<Animator>();
             // "Change" is cleared first so that it is set only on calls where the colour actually
             // flips between green and red.
-            temp.SetBool("Change", false);
+            anim.SetBool("Change", false);
 
             if (commanderPoints >= abilitiesPrices[x])
             {
                 if(abilityGreenPoints[x].color != Color.green)
                 {
                     abilityGreenPoints[x].color = Color.green;
-                    temp.SetBool("Change", true);
+                    anim.SetBool("Change", true);
                 }
                 
             }
@@ -829,7 +829,7 @@ public class Core : MonoBehaviour
                 if(abilityGreenPoints[x].color != Color.red)
                 {
                     abilityGreenPoints[x].color = Color.red;
-                    temp.SetBool("Change", true);
+                    anim.SetBool("Change", true);
                 }
                 
             }

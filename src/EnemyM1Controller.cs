@@ -55,10 +55,10 @@ public class EnemyM1Controller : MonoBehaviour
         if (enemyUnit.landing == true)
         {
             // Casts 10 units straight down in local space to find the path below while descending.
-            var fwd = transform.TransformDirection(Vector3.down)*10;
-            if (Physics.Raycast(transform.position, fwd, out collisionHit, 10)) {
+            var down = transform.TransformDirection(Vector3.down)*10;
+            if (Physics.Raycast(transform.position, down, out collisionHit, 10)) {
                 if (collisionHit.transform.tag == "EnemyPath" || collisionHit.transform.tag == "EnemyPathBicycle") {
-                    Debug.DrawRay(transform.position, fwd, Color.cyan);
+                    Debug.DrawRay(transform.position, down, Color.cyan);
                     float distance = Vector3.Distance(transform.position, collisionHit.point);
                     // Landing ends within half a unit of a path surface; the parachute is removed
                     // and the character controller enabled only then.
@@ -209,8 +209,8 @@ public class EnemyM1Controller : MonoBehaviour
                 }
                 else
                 {
-                    Vector3 randomnumber = new Vector3(rand1, 0, rand2);
-                    targetrand = enemyUnit.Target().position + randomnumber;
+                    Vector3 error = new Vector3(rand1, 0, rand2);
+                    targetrand = enemyUnit.Target().position + error;
                     bulletProjector.transform.LookAt(targetrand);
                 }
             }
@@ -222,8 +222,8 @@ public class EnemyM1Controller : MonoBehaviour
                 }
                 else
                 {
-                    Vector3 randomnumber = new Vector3(rand1, 0, rand2);
-                    targetrand = enemyUnit.Target().position + randomnumber;
+                    Vector3 error = new Vector3(rand1, 0, rand2);
+                    targetrand = enemyUnit.Target().position + error;
                     bulletProjector.transform.LookAt(targetrand);
                 }
             }

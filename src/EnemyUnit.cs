@@ -84,7 +84,7 @@ public class EnemyUnit : MonoBehaviour
     /// <summary>
     /// Working lane number used for obstacle dodging; starts equal to pathSelecter.
     /// </summary>
-    int pc;
+    int lane;
 
     void Start()
     {
@@ -124,7 +124,7 @@ public class EnemyUnit : MonoBehaviour
         cc = GetComponent<Collider>();
 
 
-        pc = pathSelecter;
+        lane = pathSelecter;
 
         // speedTemp stores the normal speed; the slow and lane-dodge checks compare against it to
         // tell whether a slow is active.
@@ -209,9 +209,9 @@ public class EnemyUnit : MonoBehaviour
                     {
                        
                         if (Random.value < 0.5) //50% der caminos
-                            pc = pc + 1;
+                            lane = lane + 1;
                         else
-                            pc = pc - 1;
+                            lane = lane - 1;
                         // Stepping back one point keeps the unit from skipping ahead when it joins
                         // the adjacent lane.
                         if (pathCount > 0)
@@ -219,16 +219,16 @@ public class EnemyUnit : MonoBehaviour
 
                         // Keeps the lane number between 1 and 32; a lane with fewer points than
                         // pathCount would throw when indexed.
-                        if (pc > 32)
+                        if (lane > 32)
                         {
-                            pc--;
+                            lane--;
                         }
-                        else if (pc < 1)
+                        else if (lane < 1)
                         {
-                            pc++;
+                            lane++;
                         }
 
-                        path = GameObject.FindGameObjectWithTag("Path" + pc.ToString()).transform;
+                        path = GameObject.FindGameObjectWithTag("Path" + lane.ToString()).transform;
                         targets = path.GetComponentsInChildren<Transform>();
 
                         target = targets[pathCount].transform;

@@ -15,7 +15,7 @@ public class M1Bullet : MonoBehaviour
     public GameObject destroyEffect;
     public GameObject bloodImpact;
 
-    private Unit unitTag;
+    private Unit attacker;
 
     // Start is called before the first frame update
     void Start()
@@ -35,7 +35,7 @@ public class M1Bullet : MonoBehaviour
             // The hit point is jittered by a whole number from -5 to 4 on each axis, since int
             // Random.Range excludes its upper bound.
             Vector3 popLocation = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, popLocation, unitTag);
+            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, popLocation, attacker);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);
             GameObject splash = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);
             splash.transform.LookAt(transform);
@@ -52,9 +52,9 @@ public class M1Bullet : MonoBehaviour
     {
         damage = value;
     }
-    public void SetUnitTag(Unit u)
+    public void SetAttacker(Unit u)
     {
-        unitTag = u;
+        attacker = u;
     }
     public void SetSlowing(float value)
     {

@@ -336,7 +336,7 @@ public class M1Controller : MonoBehaviour
             }
             bulletTemp.SetSpeed(unit.BulletSpeed());
 
-            bulletTemp.SetUnitTag(unit);
+            bulletTemp.SetAttacker(unit);
 
             GameObject mFTemp = Instantiate(muzzleFlash);
             mFTemp.transform.position = bulletProjector.position;

@@ -209,7 +209,7 @@ public class MGController : MonoBehaviour
             }
             bulletTemp.SetSpeed(unit.BulletSpeed());
 
-            bulletTemp.SetUnitTag(unit);
+            bulletTemp.SetAttacker(unit);
 
             GameObject mFTemp = Instantiate(muzzleFlash);
             mFTemp.transform.position = bulletProjector.position;

@@ -88,20 +88,20 @@ public class MedicTentController : MonoBehaviour
     {
         woundedUnits.Clear();
 
-        float range2 = 0;
+        float searchRadius = 0;
 
         // The T3I1 upgrade triples the search radius, so radius 5 becomes 15.
         if (upgradesManager.upgradesDic["T3I1"])
         {
-            range2 = range.radius * 3;
+            searchRadius = range.radius * 3;
         }
         else
         {
-            range2 = range.radius;
+            searchRadius = range.radius;
         }
 
         // Use the SphereOverlap function to register all the targets that come in contact with the sphere
-        foreach (Collider target in Physics.OverlapSphere(transform.position, range2))
+        foreach (Collider target in Physics.OverlapSphere(transform.position, searchRadius))
         {
             // If the target's tag is equal to "Unit", then add it to all the unit list
             if (target.tag == "Unit")
@@ -110,7 +110,7 @@ public class MedicTentController : MonoBehaviour
 
                 // Only units below full health with no healer are listed. The distance check
                 // repeats the sphere radius against the unit's centre.
-                if (u.Health() < u.MaxHealth() && !woundedUnits.Contains(u) && !u.Healer() && Vector3.Distance(transform.position, target.transform.position) <= range2)
+                if (u.Health() < u.MaxHealth() && !woundedUnits.Contains(u) && !u.Healer() && Vector3.Distance(transform.position, target.transform.position) <= searchRadius)
                 {
                     woundedUnits.Add(u);
                 }

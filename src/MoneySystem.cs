@@ -11,7 +11,7 @@ public class MoneySystem : MonoBehaviour
     /// <summary>
     /// The value currently shown, which climbs by one per frame toward money to animate gains.
     /// </summary>
-    private int moneydif;
+    private int shownMoney;
 
 
 
@@ -19,17 +19,17 @@ public class MoneySystem : MonoBehaviour
     private void Start()
     {
         moneyText.text = money.ToString();
-        moneydif = money;
+        shownMoney = money;
         mouseController = GameObject.FindGameObjectWithTag("MouseController").GetComponent<MouseController>();
     }
 
     private void Update()
     {
 
-        if (moneydif < money)
+        if (shownMoney < money)
         {
-            moneydif += 1;
-            moneyText.text = moneydif.ToString();
+            shownMoney += 1;
+            moneyText.text = shownMoney.ToString();
 
         }
         
@@ -62,7 +62,7 @@ public class MoneySystem : MonoBehaviour
 
         // The display restarts at the old balance and counts up. For example, 100 + 30 shows 100
         // to 130 over 30 frames.
-        moneydif = money - v;
+        shownMoney = money - v;
         mouseController.CheckUnitMoney();
         mouseController.CheckUpgradeMoney();
     }

@@ -14,7 +14,7 @@ public class SniperBullet : MonoBehaviour
     public GameObject bloodImpact;
     public float force;
 
-    Unit unitTag;
+    Unit attacker;
 
     void Start()
     {
@@ -31,8 +31,8 @@ public class SniperBullet : MonoBehaviour
             Debug.Log("Byllet Hit Enemy");
             // The int overload of Random.Range excludes the upper bound, so each axis offset is
             // from -5 to 4.
-            Vector3 vectorForce = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
-            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, vectorForce, unitTag);
+            Vector3 hitPos = transform.position + new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5));
+            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, hitPos, attacker);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);
             GameObject blood = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);
             blood.transform.LookAt(this.transform);
@@ -49,9 +49,9 @@ public class SniperBullet : MonoBehaviour
     {
         damage = value;
     }
-    public void SetUnitTag(Unit u)
+    public void SetAttacker(Unit u)
     {
-        unitTag = u;
+        attacker = u;
     }
     public void SetSlowing(float value)
     {

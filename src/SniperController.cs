@@ -242,7 +242,7 @@ public class SniperController : MonoBehaviour
                 bx.SetSlowing(unit.slowingSpeed);
             }
             bx.SetSpeed(unit.BulletSpeed());
-            bx.SetUnitTag(unit);
+            bx.SetAttacker(unit);
 
             //Instantiating MuzzleFlash
             GameObject muzzleFlashclone = Instantiate(muzzleFlash);

@@ -12,7 +12,7 @@ public class USBazBullet : MonoBehaviour
     public float slowing;
     public float force;
     private float TimeToLive = 3f;
-    private Unit unitTag;
+    private Unit attacker;
 
     public float damageRadius;
     public bool daubleRad;
@@ -54,17 +54,17 @@ public class USBazBullet : MonoBehaviour
                     // the damage falls.
                     if (distance < damageRadius / (3 * rad))
                     {
-                        hitCollider.GetComponent<EnemyUnit>().TakeDamage(damage / (rad), force, point, unitTag);
+                        hitCollider.GetComponent<EnemyUnit>().TakeDamage(damage / (rad), force, point, attacker);
                         hitCollider.GetComponent<EnemyUnit>().SlowEffect(slowing);
                     }
                     else if (distance < damageRadius / (2 * rad))
                     {
-                        hitCollider.GetComponent<EnemyUnit>().TakeDamage((damage / 2) / (rad), force, point, unitTag);
+                        hitCollider.GetComponent<EnemyUnit>().TakeDamage((damage / 2) / (rad), force, point, attacker);
                         hitCollider.GetComponent<EnemyUnit>().SlowEffect(slowing);
                     }
                     else if (distance < damageRadius)
                     {
-                        hitCollider.GetComponent<EnemyUnit>().TakeDamage((damage / 3) / (rad), force, point, unitTag);
+                        hitCollider.GetComponent<EnemyUnit>().TakeDamage((damage / 3) / (rad), force, point, attacker);
                         hitCollider.GetComponent<EnemyUnit>().SlowEffect(slowing);
                     }
                 }
@@ -92,9 +92,9 @@ public class USBazBullet : MonoBehaviour
     {
         damage = value;
     }
-    public void SetUnitTag(Unit u)
+    public void SetAttacker(Unit u)
     {
-        unitTag = u;
+        attacker = u;
     }
     public void SetSlowing(float value)
     {

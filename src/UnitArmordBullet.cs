@@ -14,7 +14,7 @@ public class UnitArmordBullet : MonoBehaviour
     private float TimeToLive = 5f;
     public GameObject destroyEffect;
     public GameObject bloodImpact;
-    private Unit unitTag;
+    private Unit attacker;
 
     void Start()
     {
@@ -30,7 +30,7 @@ public class UnitArmordBullet : MonoBehaviour
             // is an integer from -5 to 4.
             Vector3 point = transform.position + (new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), Random.Range(-5, 5)));
 
-            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, point, unitTag);
+            other.GetComponent<EnemyUnit>().TakeDamage(damage, force, point, attacker);
             other.GetComponent<EnemyUnit>().SlowEffect(slowing);
             GameObject objPart = Instantiate(bloodImpact, other.transform.position, Quaternion.identity);
             objPart.transform.LookAt(transform);
@@ -48,9 +48,9 @@ public class UnitArmordBullet : MonoBehaviour
     {
         damage = value;
     }
-    public void SetUnitTag(Unit u)
+    public void SetAttacker(Unit u)
     {
-        unitTag = u;
+        attacker = u;
     }
     public void SetSlowing(float value)
     {

@@ -228,17 +228,17 @@ public class UnitArmordController : MonoBehaviour
             unit.SubMag(1);
             // The damage, speed and slowing must be set now, before the bullet's Start reads them
             // on the next frame.
-            UnitArmordBullet projector = Instantiate(bullet);
-            projector.transform.position = bulletProjector.position;
-            projector.transform.rotation = bulletProjector.rotation;
-            projector.SetDamage(unit.Damage());
-            projector.SetSpeed(unit.BulletSpeed());
+            UnitArmordBullet projectile = Instantiate(bullet);
+            projectile.transform.position = bulletProjector.position;
+            projectile.transform.rotation = bulletProjector.rotation;
+            projectile.SetDamage(unit.Damage());
+            projectile.SetSpeed(unit.BulletSpeed());
             // If the unit cannot slow, the bullet keeps the slowing value from its prefab.
             if (unit.canSlow)
             {
-                projector.SetSlowing(unit.slowingSpeed);
+                projectile.SetSlowing(unit.slowingSpeed);
             }
-            projector.SetUnitTag(unit);
+            projectile.SetAttacker(unit);
 
             GameObject objPart = Instantiate(muzzleFlash);
             objPart.transform.position = bulletProjector.position;

@@ -240,27 +240,27 @@ public class UnitBazController : MonoBehaviour
 
             }
             unit.SubMag(1);
-            USBazBullet projector = Instantiate(bullet);
-            projector.transform.position = bulletProjector.position;
-            projector.transform.rotation = bulletProjector.rotation;
-            projector.SetDamage(unit.Damage());
+            USBazBullet projectile = Instantiate(bullet);
+            projectile.transform.position = bulletProjector.position;
+            projectile.transform.rotation = bulletProjector.rotation;
+            projectile.SetDamage(unit.Damage());
             if (unit.canSlow)
             {
-                projector.SetSlowing(unit.slowingSpeed);
+                projectile.SetSlowing(unit.slowingSpeed);
             }
             // Doubling the radius together with daubleRad gives bands of radius/1.5 and
             // radius/1.33 over the whole new radius, and damage is divided by 1.5.
             if (upgradesManager.upgradesDic["T2I1"])
             {
-                projector.damageRadius *= 2f;
-                projector.daubleRad = true;
+                projectile.damageRadius *= 2f;
+                projectile.daubleRad = true;
             }
             if(upgradesManager.upgradesDic["T3I0"]) {
                 // This upgrade's slowing of 5 replaces any value the unit set earlier.
-                projector.SetSlowing(5.0f);
+                projectile.SetSlowing(5.0f);
             }
-            projector.SetSpeed(unit.BulletSpeed());
-            projector.SetUnitTag(unit);
+            projectile.SetSpeed(unit.BulletSpeed());
+            projectile.SetAttacker(unit);
 
             if (shellProjector != null)
             {

@@ -154,28 +154,28 @@ public class UpgradesManager : MonoBehaviour
                     if (Input.GetMouseButtonDown(0))
                     {
                         Debug.Log(upgradeGO.name + " and index: " + currentIndex);
-                        Unit Uu = hit.transform.GetComponent<Unit>();
+                        Unit unit = hit.transform.GetComponent<Unit>();
                         // Sets the status for every upgrade
-                        if (upgradeGO.name == "T2I0" && !Uu.doubleMag)
+                        if (upgradeGO.name == "T2I0" && !unit.doubleMag)
                         {
                             CutMoneyResetCoolDown();
                             InstantiateEffect(hit.transform.position);
-                            Uu.doubleMag = true;
+                            unit.doubleMag = true;
                             DestoryActiveUpgrade();
                         }
-                        else if (upgradeGO.name == "T3I2" && Uu.OrgenalFireRate() == Uu.fireRate)
+                        else if (upgradeGO.name == "T3I2" && unit.OrgenalFireRate() == unit.fireRate)
                         {
                             CutMoneyResetCoolDown();
                             InstantiateEffect(hit.transform.position);
                             // Lowers the time between shots by 0.5, e.g. 1.5 becomes 1.0.
-                            Uu.fireRate = Uu.fireRate - 0.5f;
+                            unit.fireRate = unit.fireRate - 0.5f;
                             DestoryActiveUpgrade();
                         }
-                        else if (upgradeGO.name == "T2I6" && !Uu.canSlow)
+                        else if (upgradeGO.name == "T2I6" && !unit.canSlow)
                         {
                             CutMoneyResetCoolDown();
                             InstantiateEffect(hit.transform.position);
-                            Uu.canSlow = true;
+                            unit.canSlow = true;
                             DestoryActiveUpgrade();
                         }
                     }
